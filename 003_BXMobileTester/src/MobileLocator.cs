@@ -1,0 +1,165 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+namespace BXMobileTester
+{
+    /// <summary>
+    /// Finds the device running an app by broadcasting a UDP query on port 55588 and waiting for a
+    /// matching reply.
+    /// </summary>
+    public class MobileLocator : IDisposable
+    {
+        private readonly object dataLock = new object();
+        /// <summary>
+        /// Runs on its own thread. A successful reply is the only thing that writes
+        /// ClientIPAddress, which LocateClient reads to judge the outcome.
+        /// </summary>
+        private void Locator(MobileApplicationContext applicationContext)
+        {
+            UdpClient client = null;
+            try
+            {
+                // Initialize
+                IPEndPoint iPEndPointBroadcast = new IPEndPoint(IPAddress.Broadcast, 55588);
+                // The request has five pipe-separated fields. Any '|' inside a context value
+                // shifts the fields the device sees.
+                string message = String.Format("{0}|{1}|{2}|{3}|{4}", "BXQueryConfiguration", applicationContext.PlatformType, applicationContext.MobileApplicationId, applicationContext.Server, applicationContext.Database);
+                byte[] dataSend = Encoding.UTF8.GetBytes(message);
+                // Send request
+                client = new UdpClient();
+                // Address reuse lets several locators share the port on one machine.
+                client.Client.ExclusiveAddressUse = false;
+                client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                bool retry = false;
+                // Up to three send attempts, each ending only through a SocketException. Any other
+                // exception leaves the loop and is rethrown.
+                int retryCount = 3;
+                while (!retry && retryCount > 0)
+                {
+                    try
+                    {
+                        // Send request
+                        retryCount--;
+                        IAsyncResult sendAsyncResult = client.BeginSend(dataSend, dataSend.Length, iPEndPointBroadcast, null, null);
+                        if (!sendAsyncResult.AsyncWaitHandle.WaitOne(3000)) throw new Exception("Mobile Locator: Send timeout");   // Send timeout
+                        // Complete send, send size check
+                        int sendSize = client.EndSend(sendAsyncResult);
+                        if (sendSize == dataSend.Length)
+                        {
+                            // Receive response
+                            while (!retry)
+                            {
+                                // Receives from any sender. EndReceive overwrites this endpoint
+                                // with the sender's address.
+                                IPEndPoint iPEndPointAny = new IPEndPoint(IPAddress.Any, 55588);
+                                IAsyncResult receiveAsyncResult = client.BeginReceive(null, null);
+                                // On a 3-second timeout nothing happens and the inner loop
+                                // receives again. Only a valid reply or the caller's abort ends
+                                // it.
+                                if (receiveAsyncResult.AsyncWaitHandle.WaitOne(3000))
+                                {
+                                    // Complete receive
+                                    dataSend = client.EndReceive(receiveAsyncResult, ref iPEndPointAny);
+                                    message = Encoding.UTF8.GetString(dataSend, 0, dataSend.Length);
+                                    // Every datagram, including unrelated ones, arrives here. Only
+                                    // the reply command below is acted on.
+                                    if (iPEndPointAny.Address != IPAddress.Any && message != null)
+                                    {
+                                        string[] parts = message.Split(new char[] { '|' });
+                                        if (parts.Length > 0)
+                                        {
+                                            string command = parts[0];
+                                            switch (command)
+                                            {
+                                                case "BXReportConfiguration":
+                                                    // The reply needs exactly six fields: command,
+                                                    // platform, application id, server, database,
+                                                    // result.
+                                                    if (parts.Length == 6)
+                                                    {
+                                                        string _platform = parts[1];
+                                                        string _mobileApplicationId = parts[2];
+                                                        string _server = parts[3];
+                                                        string _database = parts[4];
+                                                        string _result = parts[5];
+                                                        // Only result "0" is accepted. Any other reply is
+                                                        // ignored and the wait continues.
+                                                        if (_result == "0")
+                                                        {
+                                                            // Setting retry here ends both loops after this
+                                                            // reply.
+                                                            lock (dataLock)
+                                                            {
+                                                                // Set the context
+                                                                applicationContext.MobileApplicationId = _mobileApplicationId;
+                                                                applicationContext.PlatformType = _platform;
+                                                                // LocateClient tests this field against
+                                                                // IPAddress.Any, so it is written last among the
+                                                                // outputs it relies on.
+                                                                applicationContext.ClientIPAddress = iPEndPointAny.Address;
+                                                                retry = true;
+                                                            }
+                                                        }
+                                                    }
+                                                    break;
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                        else throw new Exception(String.Format("Mobile Locator: Send size invalid: {0} <-> {1}", sendSize, dataSend.Length));
+
+                    }
+                    catch (SocketException)
+                    {
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Exception: " + ex.Message);
+                throw ex;
+            }
+            finally
+            {
+                if (client != null)
+                {
+                    client = null;
+                }
+            }
+        }
+        /// <summary>
+        /// Returns true only if a device answered within about 10 seconds. The context is updated
+        /// in place with the device's details.
+        /// </summary>
+        public bool LocateClient(MobileApplicationContext applicationContext)
+        {
+            // Resetting to Any first means a stale address from an earlier call cannot count as
+            // success.
+            applicationContext.ClientIPAddress = IPAddress.Any;
+            // Spawn the Locator in a thread
+            Thread thread = new Thread(() => Locator(applicationContext));
+            thread.IsBackground = true;
+            thread.Start();
+            // Allows 10 seconds overall. That covers the three 3-second send waits, but the
+            // receive loop only ends by success or abort.
+            thread.Join(10000);
+            if (thread.IsAlive)
+            {
+                // Aborting is the only way to stop a locator still waiting for a reply.
+                thread.Abort();
+            }
+            if (applicationContext.ClientIPAddress != IPAddress.Any)
+            {
+                return true;
+            }
+            return false;
+        }
+        public void Dispose()
+        {
+        }
+    }
+}
