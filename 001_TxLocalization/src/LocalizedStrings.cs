@@ -1231,7 +1231,7 @@ namespace TxLocalization {
         public static string AreYouSureYouWantToClearLog {
             get {
                 // Unfilled text; AreYouSureYouWantToClearLogFormat searches it for the literal
-                // {Days:i}.
+                // {Days}.
                 return ResourceManager.GetString("AreYouSureYouWantToClearLog", _resourceCulture);
             }
         }
@@ -2488,7 +2488,7 @@ namespace TxLocalization {
         public static string DescriptionIsLongerThanCharactersWillBeTruncated {
             get {
                 // DescriptionIsLongerThanCharactersWillBeTruncatedFormat searches this text for
-                // {desc:s} and {charCount:i}.
+                // {desc:s} and {charCount}.
                 return ResourceManager.GetString("DescriptionIsLongerThanCharactersWillBeTruncated", _resourceCulture);
             }
         }
@@ -2963,7 +2963,7 @@ namespace TxLocalization {
         /// </summary>
         public static string FormLoadedIn {
             get {
-                // FormLoadedInFormat searches this text for {milliseconds:d}.
+                // FormLoadedInFormat searches this text for {milliseconds}.
                 return ResourceManager.GetString("FormLoadedIn", _resourceCulture);
             }
         }
@@ -3137,7 +3137,7 @@ namespace TxLocalization {
         /// </summary>
         public static string InstallingIndexes {
             get {
-                // InstallingIndexesFormat fills {step:i} and {total:i} in this text.
+                // InstallingIndexesFormat fills {step} and {total} in this text.
                 return ResourceManager.GetString("InstallingIndexes", _resourceCulture);
             }
         }
@@ -3257,7 +3257,7 @@ namespace TxLocalization {
         /// </summary>
         public static string JokerLicenseHasTooFarExpiration {
             get {
-                // JokerLicenseHasTooFarExpirationFormat fills {ExpirationDateStr} and {Days:i}.
+                // JokerLicenseHasTooFarExpirationFormat fills {ExpirationDateStr} and {Days}.
                 return ResourceManager.GetString("JokerLicenseHasTooFarExpiration", _resourceCulture);
             }
         }
@@ -3752,7 +3752,7 @@ namespace TxLocalization {
         /// </summary>
         public static string MoreThanXNumberOfRowsInResult {
             get {
-                // MoreThanXNumberOfRowsInResultFormat searches this text for {Num:i}.
+                // MoreThanXNumberOfRowsInResultFormat searches this text for {Num}.
                 return ResourceManager.GetString("MoreThanXNumberOfRowsInResult", _resourceCulture);
             }
         }
@@ -4104,7 +4104,7 @@ namespace TxLocalization {
         /// </summary>
         public static string PurgingAuditLog {
             get {
-                // PurgingAuditLogFormat fills {step:i} and {total:i} in this text.
+                // PurgingAuditLogFormat fills {step} and {total} in this text.
                 return ResourceManager.GetString("PurgingAuditLog", _resourceCulture);
             }
         }
@@ -4114,7 +4114,7 @@ namespace TxLocalization {
         /// </summary>
         public static string PurgingLog {
             get {
-                // PurgingLogFormat fills {step:i} and {total:i} in this text.
+                // PurgingLogFormat fills {step} and {total} in this text.
                 return ResourceManager.GetString("PurgingLog", _resourceCulture);
             }
         }
@@ -4649,7 +4649,7 @@ namespace TxLocalization {
         /// </summary>
         public static string SRFFilesRemovedFrom {
             get {
-                // SRFFilesRemovedFromFormat searches this text for {Directory}.
+                // SRFFilesRemovedFromFormat searches this text for {0}.
                 return ResourceManager.GetString("SRFFilesRemovedFrom", _resourceCulture);
             }
         }
@@ -4659,7 +4659,7 @@ namespace TxLocalization {
         /// </summary>
         public static string SRFLoadDoneAfter {
             get {
-                // SRFLoadDoneAfterFormat searches this text for {milliseconds:d}.
+                // SRFLoadDoneAfterFormat searches this text for {milliseconds}.
                 return ResourceManager.GetString("SRFLoadDoneAfter", _resourceCulture);
             }
         }
@@ -4851,7 +4851,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TConstructInitComponent {
             get {
-                // TConstructInitComponentFormat searches this text for {milliseconds:d}.
+                // TConstructInitComponentFormat searches this text for {milliseconds}.
                 return ResourceManager.GetString("TConstructInitComponent", _resourceCulture);
             }
         }
@@ -4973,7 +4973,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeFLoad3 {
             get {
-                // TimeFLoad3Format searches this text for {milliseconds:d}.
+                // TimeFLoad3Format searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeFLoad3", _resourceCulture);
             }
         }
@@ -4983,7 +4983,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeOnLoadPost {
             get {
-                // TimeOnLoadPostFormat searches this text for {milliseconds:d}.
+                // TimeOnLoadPostFormat searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeOnLoadPost", _resourceCulture);
             }
         }
@@ -4993,7 +4993,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeOnLoadPre {
             get {
-                // TimeOnLoadPreFormat searches this text for {milliseconds:d}.
+                // TimeOnLoadPreFormat searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeOnLoadPre", _resourceCulture);
             }
         }
@@ -5003,7 +5003,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI1 {
             get {
-                // TimeSBOFormUI1Format searches this text for {milliseconds:d}.
+                // TimeSBOFormUI1Format searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeSBOFormUI1", _resourceCulture);
             }
         }
@@ -5013,7 +5013,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI2 {
             get {
-                // TimeSBOFormUI2Format searches this text for {milliseconds:d}.
+                // TimeSBOFormUI2Format searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeSBOFormUI2", _resourceCulture);
             }
         }
@@ -5023,7 +5023,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI3 {
             get {
-                // TimeSBOFormUI3Format searches this text for {milliseconds:d}.
+                // TimeSBOFormUI3Format searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeSBOFormUI3", _resourceCulture);
             }
         }
@@ -5033,7 +5033,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI4 {
             get {
-                // TimeSBOFormUI4Format searches this text for {milliseconds:d}.
+                // TimeSBOFormUI4Format searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeSBOFormUI4", _resourceCulture);
             }
         }
@@ -5043,7 +5043,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUIDone {
             get {
-                // TimeSBOFormUIDoneFormat searches this text for {milliseconds:d}.
+                // TimeSBOFormUIDoneFormat searches this text for {milliseconds}.
                 return ResourceManager.GetString("TimeSBOFormUIDone", _resourceCulture);
             }
         }
@@ -5605,8 +5605,8 @@ namespace TxLocalization {
         public static string AreYouSureYouWantToClearLogFormat(int Days) {
             // Days is boxed and formatted with Culture: 30 gives '30', and 1500 gives '1500'
             // because the general format adds no group separators. The literal searched for is
-            // {Days:i}, suffix included, and every occurrence of it is replaced.
-            return ResourceStringFormatReplace(_resourceCulture, AreYouSureYouWantToClearLog, "{Days:i}", Days);
+            // {Days}, and every occurrence of it is replaced.
+            return ResourceStringFormatReplace(_resourceCulture, AreYouSureYouWantToClearLog, "{Days}", Days);
         }
         
         /// <summary>
@@ -5793,9 +5793,9 @@ namespace TxLocalization {
         /// </summary>
         public static string DescriptionIsLongerThanCharactersWillBeTruncatedFormat(string desc, int charCount) {
             // Two pairs: desc replaces each '{desc:s}', then charCount replaces each
-            // '{charCount:i}'. charCount 254 is written '254'; every occurrence of the key is
+            // '{charCount}'. charCount 254 is written '254'; every occurrence of the key is
             // filled, so a text repeating it receives the number each time.
-            return ResourceStringFormatReplace(_resourceCulture, DescriptionIsLongerThanCharactersWillBeTruncated, "{desc:s}", desc, "{charCount:i}", charCount);
+            return ResourceStringFormatReplace(_resourceCulture, DescriptionIsLongerThanCharactersWillBeTruncated, "{desc:s}", desc, "{charCount}", charCount);
         }
         
         /// <summary>
@@ -5906,10 +5906,10 @@ namespace TxLocalization {
         ///   Looks up a localized string similar to Form and field structures loaded in {milliseconds} ms..
         /// </summary>
         public static string FormLoadedInFormat(double milliseconds) {
-            // The ':d' in the key is literal text, not a format specifier, so the double is
+            // The double is
             // written with the general format: 12.75 becomes '12.75' under en-US and '12,75' under
             // de-DE, and no rounding happens.
-            return ResourceStringFormatReplace(_resourceCulture, FormLoadedIn, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, FormLoadedIn, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -5933,9 +5933,9 @@ namespace TxLocalization {
         ///   Looks up a localized string similar to Installing indexes: step {step} of {total}....
         /// </summary>
         public static string InstallingIndexesFormat(int step, int total) {
-            // Two int pairs: step 3 and total 10 replace '{step:i}' and '{total:i}' with '3' and
+            // Two int pairs: step 3 and total 10 replace '{step}' and '{total}' with '3' and
             // '10'; nothing checks that step is within total.
-            return ResourceStringFormatReplace(_resourceCulture, InstallingIndexes, "{step:i}", step, "{total:i}", total);
+            return ResourceStringFormatReplace(_resourceCulture, InstallingIndexes, "{step}", step, "{total}", total);
         }
         
         /// <summary>
@@ -5968,8 +5968,8 @@ namespace TxLocalization {
         /// </summary>
         public static string JokerLicenseHasTooFarExpirationFormat(string ExpirationDateStr, int Days) {
             // ExpirationDateStr must be pre-formatted by the caller; Days 45 is written '45'. The
-            // keys are '{ExpirationDateStr}' and then '{Days:i}'.
-            return ResourceStringFormatReplace(_resourceCulture, JokerLicenseHasTooFarExpiration, "{ExpirationDateStr}", ExpirationDateStr, "{Days:i}", Days);
+            // keys are '{ExpirationDateStr}' and then '{Days}'.
+            return ResourceStringFormatReplace(_resourceCulture, JokerLicenseHasTooFarExpiration, "{ExpirationDateStr}", ExpirationDateStr, "{Days}", Days);
         }
         
         /// <summary>
@@ -6096,8 +6096,8 @@ namespace TxLocalization {
         ///   Looks up a localized string similar to More than {Num} rows in the result..
         /// </summary>
         public static string MoreThanXNumberOfRowsInResultFormat(int Num) {
-            // Num 500 replaces each '{Num:i}' with '500'.
-            return ResourceStringFormatReplace(_resourceCulture, MoreThanXNumberOfRowsInResult, "{Num:i}", Num);
+            // Num 500 replaces each '{Num}' with '500'.
+            return ResourceStringFormatReplace(_resourceCulture, MoreThanXNumberOfRowsInResult, "{Num}", Num);
         }
         
         /// <summary>
@@ -6163,7 +6163,7 @@ namespace TxLocalization {
         /// </summary>
         public static string PurgingAuditLogFormat(int step, int total) {
             // step 2 and total 5 give 'Purging audit log: step 2 of 5...'.
-            return ResourceStringFormatReplace(_resourceCulture, PurgingAuditLog, "{step:i}", step, "{total:i}", total);
+            return ResourceStringFormatReplace(_resourceCulture, PurgingAuditLog, "{step}", step, "{total}", total);
         }
         
         /// <summary>
@@ -6171,7 +6171,7 @@ namespace TxLocalization {
         /// </summary>
         public static string PurgingLogFormat(int step, int total) {
             // step 1 and total 4 give 'Purging log: step 1 of 4...'.
-            return ResourceStringFormatReplace(_resourceCulture, PurgingLog, "{step:i}", step, "{total:i}", total);
+            return ResourceStringFormatReplace(_resourceCulture, PurgingLog, "{step}", step, "{total}", total);
         }
         
         /// <summary>
@@ -6258,8 +6258,8 @@ namespace TxLocalization {
         ///   Looks up a localized string similar to SRF Files removed from {0}.
         /// </summary>
         public static string SRFFilesRemovedFromFormat(string Directory) {
-            // Searches for '{Directory}' and inserts the directory string unchanged.
-            return ResourceStringFormatReplace(_resourceCulture, SRFFilesRemovedFrom, "{Directory}", Directory);
+            // Searches for '{0}' and inserts the directory string unchanged.
+            return ResourceStringFormatReplace(_resourceCulture, SRFFilesRemovedFrom, "{0}", Directory);
         }
         
         /// <summary>
@@ -6268,7 +6268,7 @@ namespace TxLocalization {
         public static string SRFLoadDoneAfterFormat(double milliseconds) {
             // The double is written with the general format under Culture: 250 becomes '250',
             // 250.5 becomes '250.5' or '250,5' depending on the culture.
-            return ResourceStringFormatReplace(_resourceCulture, SRFLoadDoneAfter, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, SRFLoadDoneAfter, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6283,9 +6283,8 @@ namespace TxLocalization {
         ///   Looks up a localized string similar to InitComponent in TConstruct took {milliseconds} ms..
         /// </summary>
         public static string TConstructInitComponentFormat(double milliseconds) {
-            // milliseconds 3.25 becomes '3.25' under en-US; the ':d' belongs to the key, not to
-            // the format.
-            return ResourceStringFormatReplace(_resourceCulture, TConstructInitComponent, "{milliseconds:d}", milliseconds);
+            // milliseconds 3.25 becomes '3.25' under en-US.
+            return ResourceStringFormatReplace(_resourceCulture, TConstructInitComponent, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6302,7 +6301,7 @@ namespace TxLocalization {
         public static string TimeFLoad3Format(double milliseconds) {
             // milliseconds 1200 gives '1200'; a fractional value keeps all significant digits of
             // the general format.
-            return ResourceStringFormatReplace(_resourceCulture, TimeFLoad3, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeFLoad3, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6310,7 +6309,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeOnLoadPostFormat(double milliseconds) {
             // Same double formatting as the other timing methods; 0.5 becomes '0.5' under en-US.
-            return ResourceStringFormatReplace(_resourceCulture, TimeOnLoadPost, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeOnLoadPost, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6318,15 +6317,15 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeOnLoadPreFormat(double milliseconds) {
             // Same double formatting; the culture decides the decimal separator.
-            return ResourceStringFormatReplace(_resourceCulture, TimeOnLoadPre, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeOnLoadPre, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
         ///   Looks up a localized string similar to Call from SBO to form type {milliseconds} that returned FormUID:.
         /// </summary>
         public static string TimeSBOFormUI1Format(double milliseconds) {
-            // Replaces '{milliseconds:d}' with the double under Culture, e.g. 40 becomes '40'.
-            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI1, "{milliseconds:d}", milliseconds);
+            // Replaces '{milliseconds}' with the double under Culture, e.g. 40 becomes '40'.
+            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI1, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6334,7 +6333,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI2Format(double milliseconds) {
             // Same replacement as TimeSBOFormUI1Format into this key's text.
-            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI2, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI2, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6342,7 +6341,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI3Format(double milliseconds) {
             // Same replacement as TimeSBOFormUI1Format into this key's text.
-            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI3, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI3, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6350,7 +6349,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUI4Format(double milliseconds) {
             // Same replacement as TimeSBOFormUI1Format into this key's text.
-            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI4, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUI4, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
@@ -6358,7 +6357,7 @@ namespace TxLocalization {
         /// </summary>
         public static string TimeSBOFormUIDoneFormat(double milliseconds) {
             // Same replacement as TimeSBOFormUI1Format; 15.5 becomes '15,5' under de-DE.
-            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUIDone, "{milliseconds:d}", milliseconds);
+            return ResourceStringFormatReplace(_resourceCulture, TimeSBOFormUIDone, "{milliseconds}", milliseconds);
         }
         
         /// <summary>
