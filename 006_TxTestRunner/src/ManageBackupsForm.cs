@@ -192,8 +192,8 @@ namespace TxTestRunner
 
         protected int GetIntByteValue ( SqlDataReader rdr, Dictionary<string, int> fieldMap, string fieldName )
         {
-            // BackupType must be a tinyint column for GetByte to succeed.
-            return rdr.IsDBNull ( fieldMap[fieldName] ) ? 0 : rdr.GetByte ( fieldMap[fieldName] );
+            // BackupType is a smallint column of RESTORE HEADERONLY.
+            return rdr.IsDBNull ( fieldMap[fieldName] ) ? 0 : rdr.GetInt16 ( fieldMap[fieldName] );
         }
 
         protected Guid GetGuidValue ( SqlDataReader rdr, Dictionary<string, int> fieldMap, string fieldName )

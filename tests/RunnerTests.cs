@@ -1,0 +1,48 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using TxTestRunner;
+using Xunit;
+
+public class RunnerTests
+{
+    public const string SuiteXml = @"<TestSuite>
+  <TestGroup Name=""Sales""><Test Filename=""Order.xml"" Sets=""smoke"" /><Test Name=""Invoice"" Filename=""Invoice.xml"" /></TestGroup>
+  <TestGroup Name=""Desktop""><Test Name=""Calc"" WinFormApplicationId=""Calc.exe"" Sets=""smoke, win""><WinTest Filename=""Add.xml"" /></Test></TestGroup>
+</TestSuite>";
+
+    public static string WriteSuite(string xml)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        string file = Path.Combine(folder, "suite.xml");
+        File.WriteAllText(file, xml);
+        return file;
+    }
+
+    static T Field<T>(object form, string name)
+    {
+        return (T)typeof(RunnerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+    }
+
+    [Fact]
+    public void SuiteOnCommandLineShowsTestsAndSetChecksItsTests()
+    {
+        using (var form = new RunnerForm(new[] { WriteSuite(SuiteXml) }))
+        {
+            TreeView tree = Field<TreeView>(form, "myTestTree");
+            Assert.Equal(new[] { "Sales", "Desktop" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(new[] { "Order", "Invoice" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal("Calc", tree.Nodes[1].Nodes[0].Text);
+            Assert.Equal("Add", tree.Nodes[1].Nodes[0].Nodes[0].Text);
+
+            ToolStripComboBox sets = Field<ToolStripComboBox>(form, "mySetComboBox");
+            Assert.Equal(new object[] { "", "smoke", "win" }, sets.Items.Cast<object>());
+            sets.SelectedIndex = 1;
+            Assert.True(tree.Nodes[0].Nodes[0].Checked);
+            Assert.False(tree.Nodes[0].Nodes[1].Checked);
+            Assert.True(tree.Nodes[1].Nodes[0].Checked);
+        }
+    }
+}
