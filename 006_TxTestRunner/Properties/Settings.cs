@@ -10,6 +10,17 @@ namespace TxTestRunner.Properties
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
+        /// <summary>
+        /// Every value is written, also the lists changed in place (RecentProjects), which the
+        /// settings base does not see as changed.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsPropertyValue value in PropertyValues)
+                value.PropertyValue = value.PropertyValue;
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("<?xml version=\"1.0\" encoding=\"utf-16\"?><ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
         public StringCollection RecentProjects { get { return (StringCollection)this["RecentProjects"]; } set { this["RecentProjects"] = value; } }
 
