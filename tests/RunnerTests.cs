@@ -46,3 +46,17 @@ public class RunnerTests
         }
     }
 }
+
+public class BackupTests
+{
+    [Fact]
+    public void ListingBackupsWithoutSqlServerReportsTheFailedConnection()
+    {
+        using (var form = new ManageBackupsForm())
+        {
+            form.DatabaseName = "SBODEMO";
+            Assert.ThrowsAny<System.Exception>(() => form.LoadList("/tmp/auto.bak"));
+            Assert.Equal("/tmp/auto.bak", form.Controls.Find("myBackupFilenameText", true)[0].Text);
+        }
+    }
+}

@@ -33,10 +33,10 @@ namespace TxTestRunner
         public void LoadList (string filename)
         {
             myCurrentFilename = filename;
-            myCurrentBackupList = myBackupManager.GetBackupListFromFile (filename);
-            backupListEntryBindingSource.DataSource = myCurrentBackupList;
             myBackupFilenameText.Text = filename;
             myDatabaseText.Text = myDatabaseName;
+            myCurrentBackupList = myBackupManager.GetBackupListFromFile (filename);
+            backupListEntryBindingSource.DataSource = myCurrentBackupList;
 
             if ( myGrid.Rows.Count > 0 )
             {
