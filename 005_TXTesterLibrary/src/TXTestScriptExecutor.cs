@@ -23,7 +23,7 @@ using Application = System.Windows.Forms.Application;
 
 namespace TXTesterLibrary
 {
-    public class TXTestScriptExecutor : IDisposable
+    public partial class TXTestScriptExecutor : IDisposable
     {
         public static int ExitCode = 0;
         public static Dictionary<string, int> CurrentRows = new Dictionary<string, int>();
@@ -338,7 +338,7 @@ namespace TXTesterLibrary
                     // Invoked for BuildLibraries 1; BuildLibraries 2 (when library created updated)
                     if (testParams.LibraryFN1)
                     {
-                        LibFNResult_DatabaseName = this.myTestApplication.DatabaseName;
+                        LibFNResult_DatabaseName = myTestApplication.DatabaseName;
                         myTestApplication.Dispose();
                         return;
                     }
@@ -1578,7 +1578,7 @@ Options:
                     // window. The original GUI is put back afterwards, but not when an exception
                     // is thrown.
                     using (TXTestScriptExecutor caller = new TXTestScriptExecutor(App, myTestParams, ""))
-                        RunTestFileList(caller, myTestParams, logPath, xmlList);
+                        caller.RunTestFileList(this, myTestParams, logPath, xmlList);
                     TesterGUI = origGUI;
 
                     CommandExecutionCompleted(cmd);
@@ -3156,7 +3156,7 @@ Options:
         {
             string componentName = tcc != null ? tcc.ToString() : name;
 
-            decimal fieldValue1, fieldValue2;
+            decimal fieldValue1, fieldValue2 = 0;
             // Both sides must parse as numbers for the numeric tolerance of 0.001 to apply. If
             // either side fails to parse, every operator falls back to a case-insensitive
             // invariant string compare.

@@ -361,10 +361,10 @@ namespace SAPbouiCOM
         public void Select(object value, BoSearchKey searchKey = BoSearchKey.psk_Index)
         {
             ValidValue selected;
-            if (searchKey == BoSearchKey.psk_Index)
+            if (searchKey == BoSearchKey.psk_Index && !(value is string))
                 selected = ValidValues.Item(Convert.ToInt32(value));
-            else
-                selected = ValidValues.Cast<ValidValue>().FirstOrDefault(v => (searchKey == BoSearchKey.psk_ByValue ? v.Value : v.Description) == value.ToString());
+            else // text given with the index key matches a value or a description
+                selected = ValidValues.Cast<ValidValue>().FirstOrDefault(v => (searchKey != BoSearchKey.psk_ByDescription && v.Value == value.ToString()) || (searchKey != BoSearchKey.psk_ByValue && v.Description == value.ToString()));
             if (selected == null)
                 throw new Exception("ComboBox - Value not found " + value);
             Selected = selected;

@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using BxTestLibrary;
+using TXTesterLibrary;
+using Xunit;
+
+public class SboExecutorTests
+{
+    // Runs a script through the executor against the stand-in client of samples/sbo; gives the
+    // exit code and the status of each command in the results log. {folder} in the commands is the
+    // script's folder.
+    static string[] Run(string commands, params string[] calledScripts)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        for (int i = 0; i < calledScripts.Length; i++)
+            File.WriteAllText(Path.Combine(folder, "called" + i + ".xml"), "<BXTestScript>" + calledScripts[i] + "</BXTestScript>");
+        string script = Path.Combine(folder, "script.xml"), log = Path.Combine(folder, "results.xml");
+        File.WriteAllText(script, "<BXTestScript Name=\"t\">" + commands.Replace("{folder}", folder) + "</BXTestScript>");
+        Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SboExecutorTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
+        new TXTestScriptExecutor(new TXTestApplication(), new BxTestExecutorParameters(), folder).Start(new[] { script, log, "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
+        return new[] { TXTestScriptExecutor.ExitCode.ToString() }.Concat(XDocument.Load(log).Root.Elements().Skip(1).Where(command => command.HasElements)
+            .Select(command => (string)command.Elements().Last().Attribute("Status"))).ToArray();
+    }
+
+    [Fact]
+    public void FieldsAreSetAndCheckedAndAWrongValueFails()
+    {
+        Assert.Equal(new[] { "0", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK" }, Run(@"<ActivateMenu MenuID=""2050"" />
+            <SetField FormType=""139"" ItemID=""4"" Value=""C20000"" /><CheckField ItemID=""4"" Value=""C20000"" />
+            <ClickField ItemID=""CardType"" SelectValue=""Supplier"" /><CheckField ItemID=""CardType"" Value=""S"" />
+            <SetField ItemID=""38"" Column=""1"" Row=""2"" Value=""A1"" /><LocateRow ItemID=""38"" Column=""1"" Value=""A1"" />
+            <CheckField ItemID=""38"" Column=""1"" Value=""A1"" />"));
+        Assert.Equal(new[] { "5", "OK", "OK", "CheckpointFailure" }, Run(@"<ActivateMenu MenuID=""2050"" />
+            <SetField FormType=""139"" ItemID=""4"" Value=""C20000"" /><CheckField ItemID=""4"" Value=""C1"" />"));
+    }
+
+    [Fact]
+    public void VariablesCarryFieldValuesAndAWrongValueFails()
+    {
+        Assert.Equal(new[] { "5", "OK", "OK", "OK", "OK", "OK", "CheckpointFailure" }, Run(@"<ActivateMenu MenuID=""2050"" />
+            <SetVariable Name=""{Customer}"" Value=""C30000"" /><SetField FormType=""139"" ItemID=""4"" Value=""{Customer}"" />
+            <GetFieldValue ItemID=""4"" Variable=""{Read}"" /><CheckVariable Name=""{Read}"" Value=""C30000"" />
+            <CheckVariable Name=""{Read}"" Value=""C1"" />"));
+    }
+
+    [Fact]
+    public void MenusOpenFormsByIdAndTitleAndAnUnknownMenuFails()
+    {
+        Assert.Equal(new[] { "5", "OK", "OK", "OK", "ScriptError" }, Run(@"<ActivateMenu MenuTitle=""Sales Order"" />
+            <ActivateMenu MenuID=""2050"" /><CheckForm FormType=""139"" Instance=""1"" Visible=""true"" /><ActivateMenu MenuID=""9999"" />"));
+    }
+
+    [Fact]
+    public void WaitEventFindsARaisedEventAndTimesOutOnAnother()
+    {
+        Assert.Equal(new[] { "5", "OK", "OK", "OK", "ProgramError" }, Run(@"<ActivateMenu MenuID=""2050"" />
+            <ClickField FormType=""139"" ItemID=""1"" /><WaitEvent EventType=""ITEM_PRESSED"" FormType=""139"" ItemID=""1"" />
+            <WaitEvent EventType=""FORM_CLOSE"" FormType=""139"" TimeOut=""300"" />"));
+    }
+
+    [Fact]
+    public void CalledScriptActsOnTheSameClient()
+    {
+        Assert.Equal(new[] { "0", "OK", "OK", "OK", "OK" }, Run(@"<ActivateMenu MenuID=""2050"" /><Call Path=""{folder}/called0.xml"" />
+            <CheckField FormType=""139"" ItemID=""4"" Value=""C40000"" />", @"<SetField FormType=""139"" ItemID=""4"" Value=""C40000"" />"));
+    }
+}
