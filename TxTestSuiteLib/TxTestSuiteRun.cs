@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Linq;
+using BxTestLibrary;
+using TXTesterLibrary;
 using TxTestSuiteScript;
 
 namespace TxTestSuiteLib
@@ -21,6 +25,7 @@ namespace TxTestSuiteLib
     public partial class TxTestSuite
     {
         protected volatile bool myAbortRequested;
+        protected TXTestApplication myApplication;
 
         public bool UseInteractiveTestRunner { get; set; }
         public bool CreateMoviesForVideoTests { get; set; }
@@ -52,21 +57,63 @@ namespace TxTestSuiteLib
         public void AbortRun()
         {
             myAbortRequested = true;
+            TXTestScriptExecutor.RequestAbort();
         }
 
         public void StopCurrentlyRunningCommand()
         {
+            TXTestScriptExecutor.StopRun();
         }
 
+        /// <summary>The database of the business application the executor is (or would be) connected to.</summary>
         public string GetSBOConnectedDatabaseName()
         {
-            return null;
+            if (myApplication == null)
+            {
+                myApplication = new TXTestApplication();
+                myApplication.Run();
+            }
+            return myApplication.DatabaseName;
         }
 
         protected bool RunTest(TestSuiteTestGroupTest test, out string message)
         {
+            if (!IsEmpty(test.Filename))
+                return RunScript(test, out message);
             message = "No executor is built for this test.";
             return false;
+        }
+
+        /// <summary>
+        /// Runs a script of the business-application executor with the suite's options as its
+        /// command-line options; the message is the failed command's status.
+        /// </summary>
+        protected bool RunScript(TestSuiteTestGroupTest test, out string message)
+        {
+            string script = GetTestFilenameWithPath(test.Filename), log = GetTestLogFilenameWithPath(test);
+            var args = new List<string> { script, log, "/r" };
+            if (CreateMoviesForVideoTests && test.Video)
+            {
+                args.Add("/movie");
+                if (VoiceInMovies)
+                    args.Add(IsEmpty(VoiceSelectionForMovies) ? "/voice" : "/voice:" + VoiceSelectionForMovies);
+            }
+            if (DisableUserConfirmations)
+                args.Add("/disableuserconfirmations");
+            if (AutomaticBackupEnabled && !IsEmpty(AutomaticBackupFilename))
+                args.Add((AutomaticBackupFullBackup ? "/fullbackup:" : "/autobackup:") + AutomaticBackupFilename);
+            args.Add("/connectionstring:" + (DatabaseConnectionParams.UseTrustedConnection ? "Y" : "N###" + DatabaseConnectionParams.Username + "###" + DatabaseConnectionParams.Password));
+
+            myApplication = new TXTestApplication();
+            var executor = new TXTestScriptExecutor(myApplication, new BxTestExecutorParameters(), Path.GetDirectoryName(script));
+            executor.DisposeTestApplication = false;
+            executor.Start(args.ToArray(), UseInteractiveTestRunner, TXTestScriptExecutor.SW_NONE, false, true);
+            message = "";
+            if (File.Exists(log))
+                foreach (XElement status in XDocument.Load(log).Descendants(XName.Get("ExecutionStatus", BXTestScript.Xsd)))
+                    if ((string)status.Attribute("Status") != "OK" && status.Attribute("Text") != null)
+                        message = (string)status.Attribute("Status") + ": " + (string)status.Attribute("Text");
+            return TXTestScriptExecutor.ExitCode == 0;
         }
     }
 }

@@ -6,6 +6,8 @@ using BxTestLibrary;
 using TXTesterLibrary;
 using Xunit;
 
+// The executor's state is static: its tests and the suite's run one at a time.
+[Collection("Executor")]
 public class SboExecutorTests
 {
     // Runs a script through the executor against the stand-in client of samples/sbo; gives the
@@ -66,5 +68,28 @@ public class SboExecutorTests
     {
         Assert.Equal(new[] { "0", "OK", "OK", "OK", "OK" }, Run(@"<ActivateMenu MenuID=""2050"" /><Call Path=""{folder}/called0.xml"" />
             <CheckField FormType=""139"" ItemID=""4"" Value=""C40000"" />", @"<SetField FormType=""139"" ItemID=""4"" Value=""C40000"" />"));
+    }
+}
+
+[Collection("Executor")]
+public class SuiteRunTests
+{
+    [Fact]
+    public void SuiteRunsScriptsThroughTheExecutorAndReportsEachResult()
+    {
+        string suiteFile = RunnerTests.WriteSuite(@"<TestSuite><TestGroup Name=""Sales"">
+            <Test Name=""Pass"" Filename=""pass.xml"" /><Test Name=""Fail"" Filename=""fail.xml"" /></TestGroup></TestSuite>");
+        string folder = Path.GetDirectoryName(suiteFile);
+        File.WriteAllText(Path.Combine(folder, "pass.xml"), @"<BXTestScript><ActivateMenu MenuID=""2050"" /></BXTestScript>");
+        File.WriteAllText(Path.Combine(folder, "fail.xml"), @"<BXTestScript><ActivateMenu MenuID=""9999"" /></BXTestScript>");
+        Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SuiteRunTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
+        var suite = new TxTestSuiteLib.TxTestSuite();
+        suite.Load(suiteFile);
+        var events = new System.Collections.Generic.List<string>();
+        suite.LogStatusHandler += (test, type, message) => events.Add(type + (test == null ? "" : " " + test.Name));
+        suite.Run(suite.TestItems.OfType<TxTestSuiteScript.TestSuiteTestGroup>().SelectMany(g => g.Items.OfType<TxTestSuiteScript.TestSuiteTestGroupTest>()).ToList());
+        Assert.Equal(new[] { "run Pass", "success Pass", "run Fail", "error Fail", "runEnded" }, events);
+        Assert.True(File.Exists(suite.GetTestLogFilenameWithPath(suite.TestItems.OfType<TxTestSuiteScript.TestSuiteTestGroup>().First().Items.OfType<TxTestSuiteScript.TestSuiteTestGroupTest>().Last())));
+        Assert.Equal("SBODEMO", suite.GetSBOConnectedDatabaseName());
     }
 }
