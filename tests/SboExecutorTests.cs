@@ -13,6 +13,12 @@ public class SboExecutorTests
     // Runs a script through the executor against the stand-in client of samples/sbo; gives the
     // exit code and the status of each command in the results log. {folder} in the commands is the
     // script's folder.
+    // Points the executor's connection at the stand-in client of samples/sbo.
+    public static void UseSampleClient()
+    {
+        Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SboExecutorTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
+    }
+
     static string[] Run(string commands, params string[] calledScripts)
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -21,7 +27,7 @@ public class SboExecutorTests
             File.WriteAllText(Path.Combine(folder, "called" + i + ".xml"), "<BXTestScript>" + calledScripts[i] + "</BXTestScript>");
         string script = Path.Combine(folder, "script.xml"), log = Path.Combine(folder, "results.xml");
         File.WriteAllText(script, "<BXTestScript Name=\"t\">" + commands.Replace("{folder}", folder) + "</BXTestScript>");
-        Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SboExecutorTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
+        UseSampleClient();
         new TXTestScriptExecutor(new TXTestApplication(), new BxTestExecutorParameters(), folder).Start(new[] { script, log, "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
         return new[] { TXTestScriptExecutor.ExitCode.ToString() }.Concat(XDocument.Load(log).Root.Elements().Skip(1).Where(command => command.HasElements)
             .Select(command => (string)command.Elements().Last().Attribute("Status"))).ToArray();
@@ -82,7 +88,7 @@ public class SuiteRunTests
         string folder = Path.GetDirectoryName(suiteFile);
         File.WriteAllText(Path.Combine(folder, "pass.xml"), @"<BXTestScript><ActivateMenu MenuID=""2050"" /></BXTestScript>");
         File.WriteAllText(Path.Combine(folder, "fail.xml"), @"<BXTestScript><ActivateMenu MenuID=""9999"" /></BXTestScript>");
-        Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SuiteRunTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
+        SboExecutorTests.UseSampleClient();
         var suite = new TxTestSuiteLib.TxTestSuite();
         suite.Load(suiteFile);
         var events = new System.Collections.Generic.List<string>();
