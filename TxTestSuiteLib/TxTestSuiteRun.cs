@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using BxTestLibrary;
 using TXTesterLibrary;
 using TxTestSuiteScript;
+using WinFormExecutor = TXTesterLibraryWinForm.TXTestScriptExecutor;
 
 namespace TxTestSuiteLib
 {
@@ -58,11 +60,13 @@ namespace TxTestSuiteLib
         {
             myAbortRequested = true;
             TXTestScriptExecutor.RequestAbort();
+            WinFormExecutor.RequestAbort();
         }
 
         public void StopCurrentlyRunningCommand()
         {
             TXTestScriptExecutor.StopRun();
+            WinFormExecutor.StopRun();
         }
 
         /// <summary>The database of the business application the executor is (or would be) connected to.</summary>
@@ -80,6 +84,8 @@ namespace TxTestSuiteLib
         {
             if (!IsEmpty(test.Filename))
                 return RunScript(test, out message);
+            if (!IsEmpty(test.WinFormApplicationId))
+                return RunWinTests(test, out message);
             message = "No executor is built for this test.";
             return false;
         }
@@ -91,7 +97,46 @@ namespace TxTestSuiteLib
         protected bool RunScript(TestSuiteTestGroupTest test, out string message)
         {
             string script = GetTestFilenameWithPath(test.Filename), log = GetTestLogFilenameWithPath(test);
-            var args = new List<string> { script, log, "/r" };
+            var args = new List<string> { script, log };
+            args.AddRange(GetOptions(test));
+
+            myApplication = new TXTestApplication();
+            var executor = new TXTestScriptExecutor(myApplication, new BxTestExecutorParameters(), Path.GetDirectoryName(script));
+            executor.DisposeTestApplication = false;
+            executor.Start(args.ToArray(), UseInteractiveTestRunner, TXTestScriptExecutor.SW_NONE, false, true);
+            message = GetFailureMessage(log);
+            return TXTestScriptExecutor.ExitCode == 0;
+        }
+
+        /// <summary>
+        /// Runs each WinTest script of a WinForm test through the WinForms executor against the
+        /// test's program; the test fails when one of them fails.
+        /// </summary>
+        protected bool RunWinTests(TestSuiteTestGroupTest test, out string message)
+        {
+            bool success = true;
+            message = "";
+            foreach (TestSuiteTestGroupTestWinTest winTest in (test.Items ?? new object[0]).OfType<TestSuiteTestGroupTestWinTest>())
+            {
+                if (myAbortRequested)
+                    return false;
+                string script = GetTestFilenameWithPath(winTest.Filename), log = GetTestLogFilenameWithPath(winTest);
+                var args = new List<string> { script, log, "/executable:" + GetTestFilenameWithPath(test.WinFormApplicationId) };
+                args.AddRange(GetOptions(test));
+                new WinFormExecutor(new TXTesterLibraryWinForm.TXTestApplication()).Start(args.ToArray(), UseInteractiveTestRunner, 0, false, true, new List<string> { script });
+                if (WinFormExecutor.ExitCode != 0)
+                {
+                    success = false;
+                    message = GetFailureMessage(log);
+                }
+            }
+            return success;
+        }
+
+        /// <summary>The suite's options as the executors' command-line options.</summary>
+        protected List<string> GetOptions(TestSuiteTestGroupTest test)
+        {
+            var args = new List<string> { "/r" };
             if (CreateMoviesForVideoTests && test.Video)
             {
                 args.Add("/movie");
@@ -103,17 +148,18 @@ namespace TxTestSuiteLib
             if (AutomaticBackupEnabled && !IsEmpty(AutomaticBackupFilename))
                 args.Add((AutomaticBackupFullBackup ? "/fullbackup:" : "/autobackup:") + AutomaticBackupFilename);
             args.Add("/connectionstring:" + (DatabaseConnectionParams.UseTrustedConnection ? "Y" : "N###" + DatabaseConnectionParams.Username + "###" + DatabaseConnectionParams.Password));
+            return args;
+        }
 
-            myApplication = new TXTestApplication();
-            var executor = new TXTestScriptExecutor(myApplication, new BxTestExecutorParameters(), Path.GetDirectoryName(script));
-            executor.DisposeTestApplication = false;
-            executor.Start(args.ToArray(), UseInteractiveTestRunner, TXTestScriptExecutor.SW_NONE, false, true);
-            message = "";
+        /// <summary>The status and text of the last command that failed, read from the log the executor wrote.</summary>
+        protected static string GetFailureMessage(string log)
+        {
+            string message = "";
             if (File.Exists(log))
                 foreach (XElement status in XDocument.Load(log).Descendants(XName.Get("ExecutionStatus", BXTestScript.Xsd)))
                     if ((string)status.Attribute("Status") != "OK" && status.Attribute("Text") != null)
                         message = (string)status.Attribute("Status") + ": " + (string)status.Attribute("Text");
-            return TXTestScriptExecutor.ExitCode == 0;
+            return message;
         }
     }
 }

@@ -84,8 +84,11 @@ public class SuiteRunTests
     public void SuiteRunsScriptsThroughTheExecutorAndReportsEachResult()
     {
         string suiteFile = RunnerTests.WriteSuite(@"<TestSuite><TestGroup Name=""Sales"">
-            <Test Name=""Pass"" Filename=""pass.xml"" /><Test Name=""Fail"" Filename=""fail.xml"" /></TestGroup></TestSuite>");
+            <Test Name=""Pass"" Filename=""pass.xml"" /><Test Name=""Fail"" Filename=""fail.xml"" />
+            <Test Name=""Win"" WinFormApplicationId=""sampleapp.exe""><WinTest Filename=""add.xml"" /></Test></TestGroup></TestSuite>");
         string folder = Path.GetDirectoryName(suiteFile);
+        File.Copy(Path.Combine(Path.GetDirectoryName(typeof(SuiteRunTests).Assembly.Location), "sampleapp.exe"), Path.Combine(folder, "sampleapp.exe"));
+        File.WriteAllText(Path.Combine(folder, "add.xml"), @"<BXTestScript><SetField ItemID=""tbA"" Value=""2"" /><CheckField ItemID=""tbA"" Value=""2"" /></BXTestScript>");
         File.WriteAllText(Path.Combine(folder, "pass.xml"), @"<BXTestScript><ActivateMenu MenuID=""2050"" /></BXTestScript>");
         File.WriteAllText(Path.Combine(folder, "fail.xml"), @"<BXTestScript><ActivateMenu MenuID=""9999"" /></BXTestScript>");
         SboExecutorTests.UseSampleClient();
@@ -94,8 +97,9 @@ public class SuiteRunTests
         var events = new System.Collections.Generic.List<string>();
         suite.LogStatusHandler += (test, type, message) => events.Add(type + (test == null ? "" : " " + test.Name));
         suite.Run(suite.TestItems.OfType<TxTestSuiteScript.TestSuiteTestGroup>().SelectMany(g => g.Items.OfType<TxTestSuiteScript.TestSuiteTestGroupTest>()).ToList());
-        Assert.Equal(new[] { "run Pass", "success Pass", "run Fail", "error Fail", "runEnded" }, events);
-        Assert.True(File.Exists(suite.GetTestLogFilenameWithPath(suite.TestItems.OfType<TxTestSuiteScript.TestSuiteTestGroup>().First().Items.OfType<TxTestSuiteScript.TestSuiteTestGroupTest>().Last())));
+        Assert.Equal(new[] { "run Pass", "success Pass", "run Fail", "error Fail", "run Win", "success Win", "runEnded" }, events);
+        Assert.True(File.Exists(suite.GetTestLogFilenameWithPath(suite.TestItems.OfType<TxTestSuiteScript.TestSuiteTestGroup>().First().Items.OfType<TxTestSuiteScript.TestSuiteTestGroupTest>().ElementAt(1))));
+        Assert.True(File.Exists(Path.Combine(folder, "add.log.xml")));
         Assert.Equal("SBODEMO", suite.GetSBOConnectedDatabaseName());
     }
 }

@@ -34,6 +34,7 @@ using White.Core.UIItems.WindowItems;
 
 
 using BxLibCore;
+using BxTestLibrary;
 using System.Data.SqlClient;
 using System.Data.Odbc;
 
@@ -1041,12 +1042,12 @@ namespace TXTesterLibraryWinForm
                 // RunTestFileList returns.
                 TesterGUI = new DummyTesterGUI();
 
-                // The new executor serves as the caller argument: RunTestFileList runs on this
-                // instance, and RunTestFile takes the new executor's freshly initialised log path,
-                // rows, log and command list.
+                // The new executor runs the called scripts with this one as the caller, so they
+                // take this executor's log path, rows, log and command list.
                 using (var execOfCall = new TXTestScriptExecutor( TxApp))
                 {
-                    RunTestFileList(execOfCall, myTestParams, specLogPath, xmlList);
+                    execOfCall.myTestParams = myTestParams;
+                    execOfCall.RunTestFileList(this, myTestParams, specLogPath, xmlList);
                 }
 
                 TesterGUI = prevGUI;

@@ -61,19 +61,30 @@ namespace BxTestLibrary
         /// </summary>
         public static BXTestScript ReadXmlFromString(string xml)
         {
+            return (BXTestScript)Deserialize(theSerializer, xml);
+        }
+
+        /// <summary>Reads a script with the given serializer; the WinForms executor has a script model of its own.</summary>
+        public static object Deserialize(XmlSerializer serializer, string xml)
+        {
             var doc = new XmlDocument();
             doc.LoadXml(xml);
             if (doc.DocumentElement.NamespaceURI != Xsd)
                 doc.LoadXml(doc.OuterXml.Replace("<BXTestScript", "<BXTestScript xmlns=\"" + Xsd + "\"").Replace(" xmlns=\"\"", ""));
             using (var reader = new XmlNodeReader(doc))
-                return (BXTestScript)theSerializer.Deserialize(reader);
+                return serializer.Deserialize(reader);
         }
 
         public string ToXml()
         {
+            return Serialize(theSerializer, this);
+        }
+
+        public static string Serialize(XmlSerializer serializer, object script)
+        {
             var sb = new StringBuilder();
             using (var writer = XmlWriter.Create(sb, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
-                theSerializer.Serialize(writer, this);
+                serializer.Serialize(writer, script);
             return sb.ToString();
         }
 
@@ -133,10 +144,16 @@ namespace BxTestLibrary
 
         public override string ToString()
         {
-            var sb = new StringBuilder(GetType().Name.Replace("BXTestScript", ""));
-            foreach (var property in GetType().GetProperties())
+            return Describe(this);
+        }
+
+        /// <summary>The command's name and the attributes it sets.</summary>
+        public static string Describe(object command)
+        {
+            var sb = new StringBuilder(command.GetType().Name.Replace("BXTestScript", ""));
+            foreach (var property in command.GetType().GetProperties())
             {
-                object value = property.GetValue(this, null);
+                object value = property.GetValue(command, null);
                 if (property.IsDefined(typeof(XmlAttributeAttribute), false) && value != null && !(value is bool && !(bool)value))
                     sb.Append(" " + property.Name + "=\"" + value + "\"");
             }

@@ -26,6 +26,12 @@ namespace BxTestLibrary
         public string BackupPath;
         public string SQLConnectionString;
         public bool DisableUserConfirmations;
+        // Options of the WinForms executor: the scripts, the program under test and the HANA schema.
+        public List<string> ScriptFileList;
+        public string ScriptFile;
+        public string Executable;
+        public string Arguments;
+        public string HANASchema;
     }
 
     /// <summary>
