@@ -62,7 +62,7 @@ namespace BXMobileTester
           string commandRequestJson = JsonConvert.SerializeObject(commandRequest, myJsonSettings);
 
           StringBuilder commandRequestBuilder = new StringBuilder();
-          commandRequestBuilder.AppendFormat(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, commandRequestJson.Length);
+          commandRequestBuilder.AppendFormat(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, Encoding.UTF8.GetByteCount(commandRequestJson));
           commandRequestBuilder.Append(commandRequestJson);
           byte[] commandRequestBytes = Encoding.UTF8.GetBytes(commandRequestBuilder.ToString());
 
@@ -492,7 +492,7 @@ namespace BXMobileTester
                       string commandResponseJson = JsonConvert.SerializeObject(commandResponse, Newtonsoft.Json.Formatting.None, myJsonSettings);
 
                       StringBuilder commandResponseBuilder = new StringBuilder();
-                      commandResponseBuilder.AppendFormat(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, commandResponseJson.Length);
+                      commandResponseBuilder.AppendFormat(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, Encoding.UTF8.GetByteCount(commandResponseJson));
                       commandResponseBuilder.Append(commandResponseJson);
                       byte[] commandResponseBytes = Encoding.UTF8.GetBytes(commandResponseBuilder.ToString());
 

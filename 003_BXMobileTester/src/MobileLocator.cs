@@ -11,6 +11,8 @@ namespace BXMobileTester
     /// </summary>
     public class MobileLocator : IDisposable
     {
+        /// <summary>The setting that sends the query to one address (e.g. 127.0.0.1) instead of the broadcast address.</summary>
+        public const string ADDRESS_VARIABLE = "BXMOBILE_LOCATOR_ADDRESS";
         private readonly object dataLock = new object();
         /// <summary>
         /// Runs on its own thread. A successful reply is the only thing that writes
@@ -22,7 +24,7 @@ namespace BXMobileTester
             try
             {
                 // Initialize
-                IPEndPoint iPEndPointBroadcast = new IPEndPoint(IPAddress.Broadcast, 55588);
+                IPEndPoint iPEndPointBroadcast = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable(ADDRESS_VARIABLE) ?? IPAddress.Broadcast.ToString()), 55588);
                 // The request has five pipe-separated fields. Any '|' inside a context value
                 // shifts the fields the device sees.
                 string message = String.Format("{0}|{1}|{2}|{3}|{4}", "BXQueryConfiguration", applicationContext.PlatformType, applicationContext.MobileApplicationId, applicationContext.Server, applicationContext.Database);

@@ -1,0 +1,137 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Xml.Linq;
+using BxTestLibrary;
+using BXMobileTester;
+using TXTesterLibrary;
+using Xunit;
+
+// The device's port is fixed: the mobile tests run one at a time, with the executor's.
+[Collection("Executor")]
+public class MobileTests
+{
+    // Starts the stand-in device of stubs/MobileDevice as its own process, as the server and
+    // database of the sample client, and points the locator at this machine.
+    static Process StartDevice()
+    {
+        Environment.SetEnvironmentVariable(MobileLocator.ADDRESS_VARIABLE, "127.0.0.1");
+        var device = Process.Start(new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(typeof(MobileTests).Assembly.Location), "MobileDevice.exe"),
+            "Android WH9 localhost SBODEMO") { UseShellExecute = false, RedirectStandardOutput = true });
+        device.StandardOutput.ReadLine();
+        // Ready once its transponder answers a query.
+        using (var query = new UdpClient())
+        {
+            query.Client.ReceiveTimeout = 200;
+            byte[] bytes = Encoding.UTF8.GetBytes(MobileTester.MOBILE_TESTER_QUERYCONFIG + "||||");
+            for (int i = 0; i < 50; i++)
+            {
+                query.Send(bytes, bytes.Length, "127.0.0.1", MobileTester.MOBILE_TESTER_PORT);
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                try { query.Receive(ref from); break; } catch (SocketException) { }
+            }
+        }
+        return device;
+    }
+
+    [Fact]
+    public void ExecutorSetsReadsAndChecksFieldsOnTheLocatedDevice()
+    {
+        using (Process device = StartDevice())
+        {
+            try
+            {
+                string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                Directory.CreateDirectory(folder);
+                string script = Path.Combine(folder, "mobile.xml"), log = Path.Combine(folder, "mobile.log.xml");
+                File.WriteAllText(script, @"<BXTestScript><SetField ItemID=""qty"" Value=""7"" /><GetFieldValue ItemID=""qty"" Variable=""{q}"" />
+                    <CheckField ItemID=""qty"" Value=""{q}"" /><ClickField ItemID=""note"" /><SendText Text=""ab"" /><CheckField ItemID=""note"" Value=""ab"" />
+                    <SetField ItemID=""lines"" Column=""code"" Row=""1"" Value=""A"" /><SetField ItemID=""lines"" Column=""code"" Row=""2"" Value=""B"" />
+                    <LocateRow ItemID=""lines"" Column=""code"" Value=""B"" /><SetField ItemID=""lines"" Column=""qty"" Value=""3"" />
+                    <CheckField ItemID=""lines"" Column=""qty"" Row=""2"" Value=""3"" /></BXTestScript>");
+                SboExecutorTests.UseSampleClient();
+                var application = new TXTestApplication();
+                application.Run();
+                var executor = new TXTestScriptExecutor(application, new BxTestExecutorParameters(), folder);
+                executor.SetMobileEnvironment(new MobileApplicationDistributor(), "WH9", MobilePlatformType.Android);
+                executor.Start(new[] { script, log, "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
+                Assert.Equal(Enumerable.Repeat("OK", 11), XDocument.Load(log).Root.Elements().Skip(1).Select(command => (string)command.Elements().Last().Attribute("Status")));
+                Assert.Equal(0, TXTestScriptExecutor.ExitCode);
+            }
+            finally
+            {
+                device.Kill();
+            }
+        }
+    }
+
+    // Sends one framed JSON text to the device's port and gives the framed answer, empty when the
+    // connection closes without one.
+    static string SendFrame(string json)
+    {
+        using (var client = new TcpClient("127.0.0.1", MobileTester.MOBILE_TESTER_PORT))
+        {
+            byte[] frame = Encoding.UTF8.GetBytes(string.Format(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, Encoding.UTF8.GetByteCount(json)) + json);
+            client.GetStream().Write(frame, 0, frame.Length);
+            return new StreamReader(client.GetStream()).ReadToEnd();
+        }
+    }
+
+    [Fact]
+    public void ForeignTypesAreRefusedAndUnicodeTextIsFramedWhole()
+    {
+        using (Process device = StartDevice())
+        {
+            try
+            {
+                Assert.Contains("\"Ok\":true", SendFrame("{\"$type\":\"BXMobileTester.SetFieldCommandRequest, BXMobileTester\",\"ItemID\":\"n\",\"Value\":\"Grüße\"}"));
+                Assert.Equal("", SendFrame("{\"$type\":\"System.IO.FileInfo, mscorlib\",\"OriginalPath\":\"x\"}"));
+            }
+            finally
+            {
+                device.Kill();
+            }
+        }
+        // A device whose answer names a foreign type gets no response object.
+        var listener = new TcpListener(IPAddress.Loopback, MobileTester.MOBILE_TESTER_PORT);
+        listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        listener.Start();
+        var fakeDevice = new System.Threading.Thread(() =>
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                client.GetStream().Read(new byte[MobileTester.MOBILE_MAX_TCP_SIZE], 0, MobileTester.MOBILE_MAX_TCP_SIZE);
+                string json = "{\"$type\":\"System.IO.FileInfo, mscorlib\",\"OriginalPath\":\"x\"}";
+                byte[] frame = Encoding.UTF8.GetBytes(string.Format(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, json.Length) + json);
+                client.GetStream().Write(frame, 0, frame.Length);
+            }
+        });
+        fakeDevice.Start();
+        try
+        {
+            var context = new MobileApplicationContext { ClientIPAddress = IPAddress.Loopback };
+            Assert.Null(new MobileApplicationDistributor().Execute(context, new SendTextCommandRequest("x")));
+        }
+        finally
+        {
+            fakeDevice.Join();
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void ADeviceThatDoesNotAnswerIsTheExecutorsError()
+    {
+        Environment.SetEnvironmentVariable(MobileLocator.ADDRESS_VARIABLE, "127.0.0.1");
+        SboExecutorTests.UseSampleClient();
+        var application = new TXTestApplication();
+        application.Run();
+        var executor = new TXTestScriptExecutor(application, new BxTestExecutorParameters(), ".");
+        var error = Assert.Throws<Exception>(() => executor.SetMobileEnvironment(new MobileApplicationDistributor(), "WH9", MobilePlatformType.Android));
+        Assert.Equal("Mobile Distributor: Client not found", error.Message);
+    }
+}
