@@ -121,7 +121,7 @@ namespace BXMobileTester
                     string cmdTextOut = JSON.ToJSON(commandRequest, myJSONParameters);
 				    
                     StringBuilder commandBinaryOut = new StringBuilder();
-                    commandBinaryOut.AppendFormat("{0}{1:D6}", MobileTester.MOBIL_HEADER, cmdTextOut.Length);
+                    commandBinaryOut.AppendFormat("{0}{1:D6}", MobileTester.MOBIL_HEADER, System.Text.Encoding.UTF8.GetByteCount(cmdTextOut));
                     commandBinaryOut.Append(cmdTextOut);
                     byte[] commandBinaryOutBytes = System.Text.Encoding.UTF8.GetBytes(commandBinaryOut.ToString());
 
@@ -354,6 +354,8 @@ namespace BXMobileTester
     // --------------------------------------------------------------------------------
     public class MobileLocator : IDisposable
     {
+        // The setting that sends the query to one address (e.g. 127.0.0.1) instead of the broadcast address.
+        public const string ADDRESS_VARIABLE = "BXMOBILE_LOCATOR_ADDRESS";
         private readonly object dataLock = new object();
 
 
@@ -363,7 +365,7 @@ namespace BXMobileTester
 
             try
             {
-                IPEndPoint ipLocatorEndPoint = new IPEndPoint(IPAddress.Broadcast, MobileTester.MOBIL_TESTER_PORT);
+                IPEndPoint ipLocatorEndPoint = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable(ADDRESS_VARIABLE) ?? IPAddress.Broadcast.ToString()), MobileTester.MOBIL_TESTER_PORT);
 
                 string cmdTextOut = string.Format("{0}|{1}|{2}|{3}|{4}", MobileTester.MOBIL_TESTER_QUERYCONFIG, applicationContext.PlatformType, applicationContext.MobileApplicationId, applicationContext.Server, applicationContext.Database);
                 byte[] commandBinaryOut = System.Text.Encoding.UTF8.GetBytes(cmdTextOut);
@@ -684,7 +686,7 @@ namespace BXMobileTester
                                             string cmdTextOut = JSON.ToJSON(commandResponse, myJSONParameters);
 
                                             StringBuilder commandBinaryOut = new StringBuilder();
-                                            commandBinaryOut.AppendFormat("{0}{1:D6}", MobileTester.MOBIL_HEADER, cmdTextOut.Length);
+                                            commandBinaryOut.AppendFormat("{0}{1:D6}", MobileTester.MOBIL_HEADER, System.Text.Encoding.UTF8.GetByteCount(cmdTextOut));
                                             commandBinaryOut.Append(cmdTextOut);
                                             byte[] commandBinaryOutBytes = System.Text.Encoding.UTF8.GetBytes(commandBinaryOut.ToString());
 
