@@ -38,6 +38,12 @@ public class MobileTests
         return device;
     }
 
+    // A device that refused a request has ended by itself.
+    static void Stop(Process device)
+    {
+        try { device.Kill(); } catch (InvalidOperationException) { }
+    }
+
     [Fact]
     public void ExecutorSetsReadsAndChecksFieldsOnTheLocatedDevice()
     {
@@ -64,7 +70,7 @@ public class MobileTests
             }
             finally
             {
-                device.Kill();
+                Stop(device);
             }
         }
     }
@@ -93,7 +99,7 @@ public class MobileTests
             }
             finally
             {
-                device.Kill();
+                Stop(device);
             }
         }
         // A device whose answer names a foreign type gets no response object.
