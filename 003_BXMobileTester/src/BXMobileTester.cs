@@ -365,8 +365,8 @@ namespace BXMobileTester
     public const int MOBILE_EXECUTOR_SEND_TIMEOUT = 3000; // write tcp milliseconds
 
     /// <summary>
-    /// Every frame starts with this 14-character tag, followed by the body length as six digits,
-    /// which gives the 20-character header below. For example, a 123-character JSON body is sent as
+    /// Every frame starts with this 14-character tag, followed by the body's length in UTF-8 bytes
+    /// as six digits, which gives the 20-character header below. For example, a 123-byte JSON body is sent as
     /// "BXMobileTester000123" plus the JSON.
     /// </summary>
     public const string MOBILE_HEADER = "BXMobileTester";
