@@ -41,7 +41,7 @@ public class MobileTests
     // A device that refused a request has ended by itself.
     static void Stop(Process device)
     {
-        try { device.Kill(); } catch (InvalidOperationException) { }
+        try { device.Kill(); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
     }
 
     [Fact]

@@ -10,15 +10,15 @@ using Xunit;
 [Collection("Executor")]
 public class SboExecutorTests
 {
-    // Runs a script through the executor against the stand-in client of samples/sbo; gives the
-    // exit code and the status of each command in the results log. {folder} in the commands is the
-    // script's folder.
     // Points the executor's connection at the stand-in client of samples/sbo.
     public static void UseSampleClient()
     {
         Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SboExecutorTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
     }
 
+    // Runs a script through the executor against the stand-in client of samples/sbo; gives the
+    // exit code and the status of each command in the results log. {folder} in the commands is the
+    // script's folder.
     static string[] Run(string commands, params string[] calledScripts)
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

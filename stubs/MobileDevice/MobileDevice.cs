@@ -101,9 +101,9 @@ namespace MobileDevice
 
         public BaseCommandResponse LocateRowProcessor(LocateRowCommandRequest request)
         {
-            for (int row = request.Row ?? 1; myFields.ContainsKey(request.ItemID + "/" + request.Column + "/" + row); row++)
+            for (int row = request.Row ?? 1; myFields.ContainsKey(GetKey(request.ItemID, request.Column, row)); row++)
             {
-                if (Equals(myFields[request.ItemID + "/" + request.Column + "/" + row], request.Value))
+                if (Equals(myFields[GetKey(request.ItemID, request.Column, row)], request.Value))
                 {
                     myCurrentRows[request.ItemID] = row;
                     return new BaseCommandResponse(true, null);
