@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using TxTestRunner;
+using TxTestSuiteLib;
 using Xunit;
 
 public class RunnerTests
@@ -43,6 +44,61 @@ public class RunnerTests
             Assert.True(tree.Nodes[0].Nodes[0].Checked);
             Assert.False(tree.Nodes[0].Nodes[1].Checked);
             Assert.True(tree.Nodes[1].Nodes[0].Checked);
+        }
+    }
+
+    [Fact]
+    public void PreferencesRejectAnEmptyBackupNameAndStoreTheChosenOptionsOnOk()
+    {
+        bool messageShown = false, stayedOpen = false;
+        var timer = new Timer { Interval = 200 };
+        int step = 0;
+        timer.Tick += (s, e) =>
+        {
+            Form prefs = Application.OpenForms.OfType<PreferencesForm>().FirstOrDefault();
+            Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is PreferencesForm) && !(f is RunnerForm));
+            if (prefs == null) return;
+            if (step == 0)
+            {
+                ((CheckBox)prefs.Controls.Find("myDBBackupCheckBox", true)[0]).Checked = true;
+                prefs.Controls.Find("myDBBackupFileNameTextBox", true)[0].Text = "";
+                step = 1;
+                prefs.BeginInvoke((MethodInvoker)((Button)prefs.Controls.Find("myOKButton", true)[0]).PerformClick);
+            }
+            else if (step == 1 && message != null)
+            {
+                messageShown = true;
+                step = 2;
+                message.Close();
+            }
+            else if (step == 2 && message == null)
+            {
+                stayedOpen = prefs.Visible;
+                ((CheckBox)prefs.Controls.Find("myDBBackupCheckBox", true)[0]).Checked = false;
+                ((CheckBox)prefs.Controls.Find("myDisableUserConfirmationsCheckbox", true)[0]).Checked = true;
+                step = 3;
+                prefs.BeginInvoke((MethodInvoker)((Button)prefs.Controls.Find("myOKButton", true)[0]).PerformClick);
+            }
+        };
+        try
+        {
+            using (var form = new RunnerForm(new[] { WriteSuite(SuiteXml) }))
+            {
+                timer.Start();
+                Field<ToolStripMenuItem>(form, "preferencesToolStripMenuItem").PerformClick();
+                timer.Stop();
+                Assert.True(messageShown);
+                Assert.True(stayedOpen);
+                typeof(RunnerForm).GetMethod("SetSuiteProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                Assert.True(Field<TxTestSuite>(form, "mySuite").DisableUserConfirmations);
+                Assert.False(Field<TxTestSuite>(form, "mySuite").AutomaticBackupEnabled);
+            }
+        }
+        finally
+        {
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(RunnerForm).Assembly
+                .GetType("TxTestRunner.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings.Reload();
         }
     }
 }
