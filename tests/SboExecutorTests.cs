@@ -70,6 +70,29 @@ public class SboExecutorTests
     }
 
     [Fact]
+    public void StartHandsItsOptionsToTheCommandsAndEndsOnAMissingScript()
+    {
+        bool asked = false;
+        var timer = new System.Windows.Forms.Timer { Interval = 200 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Text == "User Confirmation").ToList())
+            {
+                asked = true;
+                box.Close();
+            }
+        };
+        timer.Start();
+        Assert.Equal(new[] { "0", "OK", "OK" }, Run(@"<ActivateMenu MenuID=""2050"" /><UserConfirmation Message=""Is the receipt right?"" />
+            <CheckForm FormType=""139"" Visible=""true"" />"));
+        timer.Stop();
+        Assert.False(asked);
+
+        new TXTestScriptExecutor(new TXTestApplication(), new BxTestExecutorParameters(), ".").Start(new[] { "nosuch.xml", "results.xml", "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
+        Assert.Equal(99, TXTestScriptExecutor.ExitCode);
+    }
+
+    [Fact]
     public void CalledScriptActsOnTheSameClient()
     {
         Assert.Equal(new[] { "0", "OK", "OK", "OK", "OK" }, Run(@"<ActivateMenu MenuID=""2050"" /><Call Path=""{folder}/called0.xml"" />

@@ -302,7 +302,7 @@ namespace TXTesterLibrary
 
         public void Start(String[] args, bool debugMode, int windowCommand, bool gui, bool runner)
         {
-            BxTestExecutorParameters testParams = new BxTestExecutorParameters();
+            BxTestExecutorParameters testParams = myTestParams = new BxTestExecutorParameters();
 
             DumpPrintCommandLineArgs(args);
             ExitCode = 0;
@@ -361,12 +361,12 @@ namespace TXTesterLibrary
                     string path = args[0];
                     string[] xmlList;
                     string logPath;
-                    // An invalid path sets exit code 99. Execution still continues with a null
-                    // list.
+                    // An invalid path sets exit code 99 and ends the run.
                     if (!ProcessPath(path, specLogPath, null, testParams, out logPath, out xmlList))
                     {
                         Console.WriteLine("Path " + path + " is invalid.");
                         ExitCode = 99;
+                        return;
                     }
 
                     this.SetSystemVariables();
