@@ -15,7 +15,7 @@ public class RunnerTests
 
     public static string WriteSuite(string xml)
     {
-        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        string folder = Path.Combine(Path.GetTempPath(), "Suite" + Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
         string file = Path.Combine(folder, "suite.xml");
         File.WriteAllText(file, xml);

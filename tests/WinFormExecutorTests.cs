@@ -8,11 +8,11 @@ using Xunit;
 public class WinFormExecutorTests
 {
     // Runs a script through the WinForms executor against the test program of tests/sampleapp;
-    // gives the exit code and the status of each command in the log. The executor lower-cases the
-    // paths of its options, so the folder is a lower-case one.
+    // gives the exit code and the status of each command in the log. The folder's name has
+    // capitals, as file names are case-sensitive here.
     static string[] Run(string commands, string calledScript = null)
     {
-        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        string folder = Path.Combine(Path.GetTempPath(), "Tests" + Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
         File.Copy(Path.Combine(Path.GetDirectoryName(typeof(WinFormExecutorTests).Assembly.Location), "sampleapp.exe"), Path.Combine(folder, "sampleapp.exe"));
         if (calledScript != null)
@@ -44,11 +44,12 @@ public class WinFormExecutorTests
     [Fact]
     public void RowsAreLocatedReadAndClickedAndAMissingRowFails()
     {
-        Assert.Equal(new[] { "5", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "CheckpointFailure" }, Run(@"
+        Assert.Equal(new[] { "5", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "OK", "CheckpointFailure" }, Run(@"
             <SetField ItemID=""tbA"" Value=""4"" /><SetField ItemID=""tbB"" Value=""6"" /><ClickField ItemID=""btAdd"" />
             <SetField ItemID=""tbA"" Value=""1"" /><ClickField ItemID=""btAdd"" />
             <LocateRow ItemID=""lvSums"" Column=""Sum"" Value=""7"" /><CheckField ItemID=""lvSums"" Column=""A"" ValueType=""ListView"" Value=""1"" />
-            <ClickField ItemID=""lvSums"" Row=""2"" /><CheckField ItemID=""tbSelected"" Value=""7"" />
+            <ClickField ItemID=""lvSums"" Row=""1"" /><CheckField ItemID=""tbSelected"" Value=""10"" />
+            <ClickField ItemID=""lvSums"" Row=""0"" /><CheckField ItemID=""tbSelected"" Value=""7"" />
             <LocateRow ItemID=""lvSums"" Column=""Sum"" Value=""8"" />"));
     }
 

@@ -1456,7 +1456,7 @@ namespace TXTesterLibraryWinForm
                     Item = TxApp.Window.Get(searchById);
                     Item.Click();
                     searchById = SearchCriteria.ByAutomationId(BXDATAREPEATER_TESTBUTTON_MOVEDOWN);
-                    var row = cmd.Row == 0 ? CurrentRows[cmd.ItemID] : cmd.Row;
+                    var row = cmd.Row == 0 ? CurrentRows[ctx.QualifiedItemID] : cmd.Row;
                     for (var i = 1; i < row; i++)
                     {
                         Item = TxApp.Window.Get(searchById);
@@ -2995,11 +2995,11 @@ namespace TXTesterLibraryWinForm
                 }
                 else if (argString.Contains("/file:"))
                 {
-                    var fullPath = Path.GetFullPath(argString.Replace("/file:", ""));
+                    var fullPath = Path.GetFullPath(arg.Substring("/file:".Length));
                     var dirPath = Path.GetDirectoryName(fullPath);
                     if (!string.IsNullOrEmpty(dirPath) && Directory.Exists(dirPath))
                     {
-                        testParams.ScriptFile = argString.Replace("/file:", "");
+                        testParams.ScriptFile = arg.Substring("/file:".Length);
                     }
                     else
                     {
@@ -3025,11 +3025,11 @@ namespace TXTesterLibraryWinForm
                 }
                 else if (argString.Contains("/executable:"))
                 {
-                    var p1 = Path.GetFullPath(argString.Replace("/executable:", ""));
+                    var p1 = Path.GetFullPath(arg.Substring("/executable:".Length));
                     var p2 = Path.GetDirectoryName(p1);
                     if (!string.IsNullOrEmpty(p2) && Directory.Exists(p2))
                     {
-                        testParams.Executable = argString.Replace("/executable:", "");
+                        testParams.Executable = arg.Substring("/executable:".Length);
                     }
                     else
                     {
