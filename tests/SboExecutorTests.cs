@@ -46,6 +46,14 @@ public class SboExecutorTests
     }
 
     [Fact]
+    public void AFormOpensInOkModeWithItsStartValuesAndADisabledItemRefusesAValue()
+    {
+        Assert.Equal(new[] { "5", "OK", "OK", "OK", "OK", "OK", "ProgramError" }, Run(@"<ActivateMenu MenuID=""2050"" />
+            <CheckForm FormType=""139"" FormMode=""OK"" /><CheckField ItemID=""Ref"" Value=""R-1"" Enabled=""false"" />
+            <SetField ItemID=""4"" Value=""C20000"" /><CheckForm FormType=""139"" FormMode=""Update"" /><SetField ItemID=""Ref"" Value=""R-2"" />"));
+    }
+
+    [Fact]
     public void VariablesCarryFieldValuesAndAWrongValueFails()
     {
         Assert.Equal(new[] { "5", "OK", "OK", "OK", "OK", "OK", "CheckpointFailure" }, Run(@"<ActivateMenu MenuID=""2050"" />

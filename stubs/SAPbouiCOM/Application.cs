@@ -105,11 +105,6 @@ namespace SAPbouiCOM
         {
             ItemEvent?.Invoke(form.UniqueID, new ItemEvent { EventType = type, FormTypeEx = form.TypeEx, FormUID = form.UniqueID, ItemUID = item == null ? "" : item.UniqueID });
         }
-
-        public void RaiseProgressBarEvent(BoProgressBarEventTypes type)
-        {
-            ProgressBarEvent?.Invoke(new ProgressBarEvent { EventType = type });
-        }
     }
 
     public class ItemEvent

@@ -218,7 +218,7 @@ namespace SAPbouiCOM
                 case BoFormItemTypes.it_STATIC: return new StaticText { Caption = (string)definition.Attribute("Caption") ?? "" };
                 case BoFormItemTypes.it_MATRIX: return new Matrix(this, definition);
                 case BoFormItemTypes.it_GRID: return new Grid(this, definition);
-                default: return new EditText(this) { Value = (string)definition.Attribute("Value") ?? "" };
+                default: return new EditText(this, (string)definition.Attribute("Value"));
             }
         }
 
@@ -266,9 +266,11 @@ namespace SAPbouiCOM
         protected Item myItem;
         protected string myValue = "";
 
-        public EditText(Item item)
+        // The start value of a definition is the form's start state: it is no change.
+        public EditText(Item item, string value = null)
         {
             myItem = item;
+            myValue = value ?? "";
         }
 
         public string Value
