@@ -361,17 +361,18 @@ namespace TXTesterLibrary
                     string path = args[0];
                     string[] xmlList;
                     string logPath;
-                    // An invalid path sets exit code 99 and ends the run.
+                    // An invalid path sets exit code 99 and runs nothing; the run ends as usual.
                     if (!ProcessPath(path, specLogPath, null, testParams, out logPath, out xmlList))
                     {
                         Console.WriteLine("Path " + path + " is invalid.");
                         ExitCode = 99;
-                        return;
                     }
+                    else
+                    {
+                        this.SetSystemVariables();
 
-                    this.SetSystemVariables();
-
-                    this.RunTestFileList(null, testParams, logPath, xmlList);
+                        this.RunTestFileList(null, testParams, logPath, xmlList);
+                    }
 
                     if (myFlashStreamWriter != null)
                         myFlashStreamWriter.Close();
