@@ -264,7 +264,7 @@ namespace SAPbouiCOM
     public class EditText
     {
         protected Item myItem;
-        protected string myValue = "";
+        protected string myValue;
 
         // The start value of a definition is the form's start state: it is no change.
         public EditText(Item item, string value = null)
