@@ -6,6 +6,9 @@ using TxTestRunner;
 using TxTestSuiteLib;
 using Xunit;
 
+// Forms under Mono draw through libgdiplus, which is not thread-safe: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class RunnerTests
 {
     public const string SuiteXml = @"<TestSuite>
