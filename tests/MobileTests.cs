@@ -67,6 +67,10 @@ public class MobileTests
                 executor.Start(new[] { script, log, "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
                 Assert.Equal(Enumerable.Repeat("OK", 11), XDocument.Load(log).Root.Elements().Skip(1).Select(command => (string)command.Elements().Last().Attribute("Status")));
                 Assert.Equal(0, TXTestScriptExecutor.ExitCode);
+                // Ref is an item of the desktop form, not of the device: the device's failure stands.
+                File.WriteAllText(script, @"<BXTestScript><ActivateMenu MenuID=""2050"" /><CheckField FormType=""139"" ItemID=""Ref"" Value=""R-1"" /></BXTestScript>");
+                executor.Start(new[] { script, log, "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
+                Assert.Equal(5, TXTestScriptExecutor.ExitCode);
             }
             finally
             {

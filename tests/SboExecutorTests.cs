@@ -16,10 +16,15 @@ public class SboExecutorTests
         Environment.SetEnvironmentVariable(TXTestApplication.CONNECTION_VARIABLE, Path.Combine(Path.GetDirectoryName(typeof(SboExecutorTests).Assembly.Location), "../../../samples/sbo/SboClient.xml"));
     }
 
+    static string[] Run(string commands, params string[] calledScripts)
+    {
+        return Run(executor => { }, new string[0], commands, calledScripts);
+    }
+
     // Runs a script through the executor against the stand-in client of samples/sbo; gives the
     // exit code and the status of each command in the results log. {folder} in the commands is the
-    // script's folder.
-    static string[] Run(string commands, params string[] calledScripts)
+    // script's folder; prepare sets the executor up before it starts, options follow /r.
+    static string[] Run(Action<TXTestScriptExecutor> prepare, string[] options, string commands, params string[] calledScripts)
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(folder);
@@ -28,7 +33,9 @@ public class SboExecutorTests
         string script = Path.Combine(folder, "script.xml"), log = Path.Combine(folder, "results.xml");
         File.WriteAllText(script, "<BXTestScript Name=\"t\">" + commands.Replace("{folder}", folder) + "</BXTestScript>");
         UseSampleClient();
-        new TXTestScriptExecutor(new TXTestApplication(), new BxTestExecutorParameters(), folder).Start(new[] { script, log, "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
+        var executor = new TXTestScriptExecutor(new TXTestApplication(), new BxTestExecutorParameters(), folder);
+        prepare(executor);
+        executor.Start(new[] { script, log, "/r" }.Concat(options).ToArray(), false, TXTestScriptExecutor.SW_NONE, false, true);
         return new[] { TXTestScriptExecutor.ExitCode.ToString() }.Concat(XDocument.Load(log).Root.Elements().Skip(1).Where(command => command.HasElements)
             .Select(command => (string)command.Elements().Last().Attribute("Status"))).ToArray();
     }
@@ -60,6 +67,24 @@ public class SboExecutorTests
             <SetVariable Name=""{Customer}"" Value=""C30000"" /><SetField FormType=""139"" ItemID=""4"" Value=""{Customer}"" />
             <GetFieldValue ItemID=""4"" Variable=""{Read}"" /><CheckVariable Name=""{Read}"" Value=""C30000"" />
             <CheckVariable Name=""{Read}"" Value=""C1"" />"));
+    }
+
+    [Fact]
+    public void NumberChecksHoldAtTheirBoundsAndSmallDecimalsCompare()
+    {
+        Assert.Equal(new[] { "0", "OK", "OK", "OK", "OK", "OK", "OK" }, Run(@"<SetVariable Name=""{A}"" Value=""5"" /><SetVariable Name=""{B}"" Value=""0.05"" />
+            <CheckVariable Name=""{A}"" Op=""GreaterOrEqual"" Value=""5"" /><CheckVariable Name=""{A}"" Op=""LessOrEqual"" Value=""5"" />
+            <CheckVariable Name=""{A}"" Op=""Less"" Value=""6"" /><CheckVariable Name=""{B}"" ValueType=""Decimal"" Value=""0.050"" />"));
+        Assert.Equal(new[] { "5", "OK", "CheckpointFailure" }, Run(@"<SetVariable Name=""{A}"" Value=""5"" /><CheckVariable Name=""{A}"" Op=""Less"" Value=""5"" />"));
+    }
+
+    [Fact]
+    public void AStopANonBooleanSkipAndAnErrorMessageFailTheScript()
+    {
+        Assert.Equal(new[] { "5" }, Run(executor => executor.TesterGUI = new DummyTesterGUI { StopRequested = true }, new string[0], @"<SetVariable Name=""{A}"" Value=""5"" />"));
+        Assert.Equal(new[] { "5", "OK", "CheckpointFailure" }, Run(@"<SetVariable Name=""{A}"" Value=""5"" /><CheckVariable Name=""{A}"" Skip=""5"" Value=""5"" />"));
+        Assert.Equal(new[] { "5", "OK", "OK", "CheckpointFailure" }, Run(@"<ActivateMenu MenuID=""2051"" />
+            <SetField FormType=""BXPMSG"" ItemID=""BXPEDTTE"" Value=""Posting failed"" /><ClickField ItemID=""BXPBTNT"" />"));
     }
 
     [Fact]
@@ -95,6 +120,9 @@ public class SboExecutorTests
             <CheckForm FormType=""139"" Visible=""true"" />"));
         timer.Stop();
         Assert.False(asked);
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        Assert.Equal(new[] { "0", "OK", "OK" }, Run(executor => { }, new[] { "/m500" }, @"<SetVariable Name=""{A}"" Value=""5"" /><SetVariable Name=""{B}"" Value=""6"" />"));
+        Assert.True(watch.ElapsedMilliseconds >= 1000);
 
         new TXTestScriptExecutor(new TXTestApplication(), new BxTestExecutorParameters(), ".").Start(new[] { "nosuch.xml", "results.xml", "/r" }, false, TXTestScriptExecutor.SW_NONE, false, true);
         Assert.Equal(99, TXTestScriptExecutor.ExitCode);
@@ -105,6 +133,8 @@ public class SboExecutorTests
     {
         Assert.Equal(new[] { "0", "OK", "OK", "OK", "OK" }, Run(@"<ActivateMenu MenuID=""2050"" /><Call Path=""{folder}/called0.xml"" />
             <CheckField FormType=""139"" ItemID=""4"" Value=""C40000"" />", @"<SetField FormType=""139"" ItemID=""4"" Value=""C40000"" />"));
+        Assert.Equal(new[] { "5", "OK", "ScriptError", "CheckpointFailure" }, Run(@"<ActivateMenu MenuID=""2050"" /><Call Path=""{folder}/called0.xml"" />
+            <CheckForm FormType=""139"" />", @"<CheckField FormType=""139"" ItemID=""4"" Value=""C1"" />"));
     }
 }
 

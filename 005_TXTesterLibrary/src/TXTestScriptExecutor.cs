@@ -278,7 +278,7 @@ namespace TXTesterLibrary
         public void Dispose()
         {
             LanguageDictionary.Save();
-            if (myTestApplication != null)
+            if (DisposeTestApplication && myTestApplication != null)
                 myTestApplication.Dispose();
         }
         #endregion
@@ -610,6 +610,7 @@ Options:
                     if (TesterGUI.StopRequested)
                     {
                         TesterGUI.StopRequested = false;
+                        ok = false;
                         break;
                     }
 
@@ -647,8 +648,8 @@ Options:
                     // Sleep commands are not followed by the extra movie delay, because they
                     // already pause.
                     if (cmd.GetType() != typeof(BXTestScriptSleep))
-                        if (MovieSpeed > 0)
-                            Thread.Sleep(MovieSpeed);
+                        if (myTestParams.MovieSpeed > 0)
+                            Thread.Sleep(myTestParams.MovieSpeed);
                 }
                 TesterGUI.Stop();
 
@@ -668,6 +669,8 @@ Options:
                     // again. This way the written log shows the resolved values.
                     myExecutionLog = BXTestScript.ReadXmlFromString(this.SubstituteVariable(myExecutionLog.ToXml()));
                     myExecutionLog.WriteXml(XmlLogPath);
+                    // The next script of the run starts a log of its own.
+                    myExecutedCommands.Clear();
                     Debug.WriteLine(myExecutionLog);
                 }
                 else
@@ -796,7 +799,8 @@ Options:
             }
         }
 
-        protected bool ExecuteMobile(BXTestScript ts, IBXTestScriptCommand cmd)
+        /// <summary>The command's result on the device; null when no mobile context is set or the command has no mobile request.</summary>
+        protected bool? ExecuteMobile(BXTestScript ts, IBXTestScriptCommand cmd)
         {
             try
             {
@@ -919,6 +923,8 @@ Options:
                             }
                         }
 
+                        if (req == null)
+                            return null;
                         BaseCommandResponse res = myMobileApplicationDistributor.Execute(myApplicationContext, req);
                         if (res != null)
                         {
@@ -1037,7 +1043,7 @@ Options:
                 return CommandExecutionExceptioned(false, cmd, ex);
             }
 
-            return false;
+            return null;
         }
 
         protected bool ChooseCommandType(BXTestScript ts, bool ok, IBXTestScriptCommand cmd)
@@ -1047,10 +1053,13 @@ Options:
             if (!theCommandCounters.TryGetValue(tp, out x)) x = 0;
             theCommandCounters[tp] = ++x;
 
-            // Mobile execution is tried first. It returns false when no mobile context is set,
-            // which falls back to the desktop handlers. A mobile command that fails also returns
-            // false, so the desktop handler runs it a second time.
-            if (!ExecuteMobile(ts, cmd))
+            // Mobile execution is tried first. It returns null when no mobile context is set or the
+            // command is not a mobile one, which falls back to the desktop handlers. A mobile
+            // command's result, failed or not, is the command's result.
+            bool? mobileOk = ExecuteMobile(ts, cmd);
+            if (mobileOk.HasValue)
+                ok = mobileOk.Value;
+            else
             {
                 // Old pattern
                 if (cmd is BXTestScriptActivateMenu)
@@ -1361,6 +1370,12 @@ Options:
                 throw e;
             }
 
+            // A command that failed before it started (its Skip expression, say) is logged here.
+            if (cmd.ExecutionStatus == null)
+            {
+                cmd.ExecutionStatus = new ExecutionStatus { ExecutedOn = DateTime.Now, ExecutedOnSpecified = true };
+                myExecutedCommands.Add(cmd);
+            }
             cmd.ExecutionStatus.Text = e.Message;
             cmd.ExecutionStatus.ExecutionMillis = (int)(DateTime.Now - cmd.ExecutionStatus.ExecutedOn).TotalMilliseconds;
             cmd.ExecutionStatus.ExecutionMillisSpecified = true;
@@ -1569,18 +1584,25 @@ Options:
 
                     string logPath;
                     string[] xmlList;
-                    // The command result depends only on whether the path was found. The outcome
-                    // of the called scripts is not returned.
+                    // A path that is not found fails the command, and so does a called script
+                    // that fails.
                     ok = ProcessPath(cmd.Path, null, this, myTestParams, out logPath, out xmlList);
 
                     IBxTesterGUI origGUI = TesterGUI;
                     TesterGUI = new DummyTesterGUI();
                     // The nested executor gets a dummy GUI, so the called scripts do not drive the
-                    // window. The original GUI is put back afterwards, but not when an exception
-                    // is thrown.
-                    using (TXTestScriptExecutor caller = new TXTestScriptExecutor(App, myTestParams, ""))
-                        caller.RunTestFileList(this, myTestParams, logPath, xmlList);
-                    TesterGUI = origGUI;
+                    // window. The original GUI is put back afterwards, also when an exception is
+                    // thrown.
+                    try
+                    {
+                        using (TXTestScriptExecutor caller = new TXTestScriptExecutor(App, myTestParams, "") { DisposeTestApplication = false })
+                            if (!caller.RunTestFileList(this, myTestParams, logPath, xmlList))
+                                throw new ScriptErrorException("Called script failed: " + cmd.Path);
+                    }
+                    finally
+                    {
+                        TesterGUI = origGUI;
+                    }
 
                     CommandExecutionCompleted(cmd);
                 }
@@ -1892,22 +1914,23 @@ Options:
             int sx = desktop.Width;
 
             Size size = new Size(sx, sy);
-            System.Drawing.Bitmap screenCaptureBitmap = new System.Drawing.Bitmap(sx, sy,
-                System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            System.Drawing.Graphics screenCaptureGraphics = System.Drawing.Graphics.FromImage(screenCaptureBitmap);
-            try
+            using (System.Drawing.Bitmap screenCaptureBitmap = new System.Drawing.Bitmap(sx, sy,
+                System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (System.Drawing.Graphics screenCaptureGraphics = System.Drawing.Graphics.FromImage(screenCaptureBitmap))
             {
-                screenCaptureGraphics.CopyFromScreen(x, y, 0, 0, size, System.Drawing.CopyPixelOperation.SourceCopy);
-            }
-            catch (Exception e)
-            {
-                DebugLog("Can't make screenshot.\n" + e.ToString());
-                return;
-            }
+                try
+                {
+                    screenCaptureGraphics.CopyFromScreen(x, y, 0, 0, size, System.Drawing.CopyPixelOperation.SourceCopy);
+                }
+                catch (Exception e)
+                {
+                    DebugLog("Can't make screenshot.\n" + e.ToString());
+                    return;
+                }
 
-            if (IsEmpty(file)) file = "screenshot.png";
-            screenCaptureBitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
-
+                if (IsEmpty(file)) file = "screenshot.png";
+                screenCaptureBitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            }
         }
 
         public bool Execute(BXTestScriptScreenshot cmd)
@@ -2171,7 +2194,7 @@ Options:
                             if (!string.IsNullOrEmpty(msg))
                                 throw new CheckpointFailureException(msg);
                         }
-                        catch
+                        catch (Exception e) when (!(e is CheckpointFailureException))
                         {
                         }
                     }
@@ -2512,7 +2535,9 @@ Options:
 
         protected string GetQuery(string query, string queryHANA)
         {
-            string val = query;
+            // On HANA a script's own HANA query wins over the converted SQL Server query.
+            bool ownHANAQuery = BxCoreUtility.DBTYPE_HANA && !IsEmpty(queryHANA);
+            string val = ownHANAQuery ? queryHANA : query;
 
             if (!IsEmpty(val))
             {
@@ -2520,7 +2545,7 @@ Options:
                 val = EvaluateValueExpression(val);
 
                 // convert query into hana ?
-                if (BxCoreUtility.DBTYPE_HANA)
+                if (BxCoreUtility.DBTYPE_HANA && !ownHANAQuery)
                 {
                     // On HANA, the SQL Server syntax is converted after substitution, so variable
                     // values are part of the converted text.
@@ -3104,16 +3129,16 @@ Options:
                     decimal decimalValue;
                     if (decimal.TryParse(value, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out decimalValue))
                     {
-                        // Zero needs its own branch. Its scaled string "0" is shorter than six
-                        // characters, so inserting the point at Length - 6 would not work.
+                        // Zero has its own branch and gives "0.000000".
                         if (decimalValue != 0)
                         {
                             // The decimal is scaled by 10^6 and then truncated to long, so the
                             // text always has six decimals. For example 12.5 becomes 12500000 and
                             // then "12.500000", and 1.23456789 becomes "1.234567" because the
-                            // extra digits are cut off rather than rounded.
+                            // extra digits are cut off rather than rounded. At least seven digits
+                            // are written, so 0.05 becomes "0050000" and then "0.050000".
                             decimalValue = decimalValue * Power(10, 6);
-                            string stringValue = ((long)decimalValue).ToString();
+                            string stringValue = ((long)decimalValue).ToString("D7");
                             return stringValue.Insert(stringValue.Length - 6, ".");
                         }
                         else
@@ -3226,7 +3251,7 @@ Options:
                     {
                         // Less is the mirror of Greater: the field must be more than 0.001 below
                         // the expected value.
-                        if (fieldValue1 - fieldValue2 >= new decimal(0.001))
+                        if (fieldValue2 - fieldValue1 <= new decimal(0.001))
                             throw new CheckpointFailureException(
                              "Value found '" + field + "' is not less than '" + value +
                              "' (" + typeValue + "," + evalValue + "," + subValue + "," + cmdValue + ") for " + componentName);
@@ -3244,7 +3269,7 @@ Options:
                     {
                         // GreaterOrEqual allows the field to sit at most 0.001 below the expected
                         // value.
-                        if (fieldValue1 - fieldValue2 < new decimal(0.001))
+                        if (fieldValue2 - fieldValue1 > new decimal(0.001))
                             throw new CheckpointFailureException(
                              "Value found '" + field + "' is less than '" + value +
                              "' (" + typeValue + "," + evalValue + "," + subValue + "," + cmdValue + ") for " + componentName);
@@ -3261,7 +3286,7 @@ Options:
                     if (bothAreDecimals)
                     {
                         // Here the field may exceed the expected value by at most 0.001.
-                        if (fieldValue2 - fieldValue1 < new decimal(0.001))
+                        if (fieldValue1 - fieldValue2 > new decimal(0.001))
                             throw new CheckpointFailureException(
                              "Value found '" + field + "' is greater than '" + value +
                              "' (" + typeValue + "," + evalValue + "," + subValue + "," + cmdValue + ") for " + componentName);
