@@ -568,6 +568,8 @@ namespace TXTesterLibraryWinForm
                 myExecutionLog.Items = new object[myExecutedCommands.Count];
                 myExecutedCommands.CopyTo(myExecutionLog.Items);
                 myExecutionLog.WriteXml(XmlLogPath);
+                // The next script of the run starts a log of its own.
+                myExecutedCommands.Clear();
                 System.Diagnostics.Debug.WriteLine(myExecutionLog);
             }
             else
@@ -618,7 +620,7 @@ namespace TXTesterLibraryWinForm
             // Starting from the GUI's line lets a debug session resume in the middle of a script.
             int lineIndex = TesterGUI.StartLineIndex;
 
-            for (; lineIndex < ts.Items.Length; lineIndex++)
+            for (; ts.Items != null && lineIndex < ts.Items.Length; lineIndex++)
             {
                 object cmd = ts.Items[lineIndex];
                 TesterGUI.DisplayNextCommand(commands[lineIndex].OuterXml);
@@ -1021,8 +1023,9 @@ namespace TXTesterLibraryWinForm
 
         /// <summary>
         /// Runs the script or scripts at the command's path as part of this script. The result is
-        /// ProcessPath's answer. An unresolvable path leaves xmlList null, so the run throws and
-        /// the command ends through CommandExecutionExceptioned.
+        /// ProcessPath's answer; a called script that fails fails the command. An unresolvable
+        /// path leaves xmlList null, so the run throws and the command ends through
+        /// CommandExecutionExceptioned.
         /// </summary>
         public bool Execute(BXTestScriptCall cmd)
         {
@@ -1039,18 +1042,24 @@ namespace TXTesterLibraryWinForm
                 var prevGUI = TesterGUI;
                 // The called scripts run with a dummy GUI in place of this executor's GUI, so
                 // their steps are not highlighted or paused. The saved GUI is put back once
-                // RunTestFileList returns.
+                // RunTestFileList returns or throws.
                 TesterGUI = new DummyTesterGUI();
 
                 // The new executor runs the called scripts with this one as the caller, so they
                 // take this executor's log path, rows, log and command list.
-                using (var execOfCall = new TXTestScriptExecutor( TxApp))
+                try
                 {
-                    execOfCall.myTestParams = myTestParams;
-                    execOfCall.RunTestFileList(this, myTestParams, specLogPath, xmlList);
+                    using (var execOfCall = new TXTestScriptExecutor( TxApp))
+                    {
+                        execOfCall.myTestParams = myTestParams;
+                        if (!execOfCall.RunTestFileList(this, myTestParams, specLogPath, xmlList))
+                            throw new ScriptErrorException("Called script failed: " + cmd.Path);
+                    }
                 }
-
-                TesterGUI = prevGUI;
+                finally
+                {
+                    TesterGUI = prevGUI;
+                }
 
                 CommandExecutionCompleted(cmd);
 
@@ -1216,22 +1225,23 @@ namespace TXTesterLibraryWinForm
             int width = Screen.PrimaryScreen.Bounds.Width;
             Size screenSize = new Size(width, height);
 
-            Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-            Graphics g = Graphics.FromImage(bitmap);
-
-            try
+            using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb))
+            using (Graphics g = Graphics.FromImage(bitmap))
             {
-                g.CopyFromScreen(left, top, 0, 0, screenSize, CopyPixelOperation.SourceCopy);
-            }
-            catch (Exception e)
-            {
-                DebugLog("Can't make screenshot.\n" + e.ToString());
-                return;
-            }
+                try
+                {
+                    g.CopyFromScreen(left, top, 0, 0, screenSize, CopyPixelOperation.SourceCopy);
+                }
+                catch (Exception e)
+                {
+                    DebugLog("Can't make screenshot.\n" + e.ToString());
+                    return;
+                }
 
-            if (IsEmpty(file)) file = "screenshot.png";
+                if (IsEmpty(file)) file = "screenshot.png";
 
-            bitmap.Save(file, ImageFormat.Png);
+                bitmap.Save(file, ImageFormat.Png);
+            }
         }
 
         public bool Execute(BXTestScriptScreenshot cmd)
@@ -1256,8 +1266,9 @@ namespace TXTesterLibraryWinForm
         }
 
         /// <summary>
-        /// For each variable, replaces "$name" and then every bare occurrence of the name, so
-        /// {"ID":"7"} turns "$ID" into "7" and also "VALID" into "VAL7". Entries holding
+        /// For each variable, replaces "$name" and, for a name in braces, every bare occurrence of
+        /// the name, so {"ID":"7"} turns "$ID" into "7" and leaves "VALID", and {"{ID}":"7"} turns
+        /// "{ID}" into "7". Entries holding
         /// "&lt;&lt;NO DATA&gt;&gt;" are skipped, leaving their names in the text. When names
         /// overlap, the dictionary's enumeration order decides which replacement wins.
         /// </summary>
@@ -1268,7 +1279,8 @@ namespace TXTesterLibraryWinForm
             foreach (KeyValuePair<string, string> entry in variables) {
                 if (entry.Value != "<<NO DATA>>")
                 {
-                    text = text.Replace("$" + entry.Key, entry.Value).Replace(entry.Key, entry.Value);
+                    text = text.Replace("$" + entry.Key, entry.Value);
+                    if (entry.Key.StartsWith("{") && entry.Key.EndsWith("}")) text = text.Replace(entry.Key, entry.Value);
                 }
             }
 
@@ -1987,7 +1999,7 @@ namespace TXTesterLibraryWinForm
                 CommandExecutionStarted(cmd);
                 if (!cmd.DisplaySpecified || (cmd.DisplaySpecified && cmd.Display))
                 {
-                    myCommentForNextScreenshot = SubstituteVariable(myCommentForNextScreenshot);
+                    myCommentForNextScreenshot = SubstituteVariable(cmd.Text);
                     myCommentPosition = cmd.PositionSpecified ? cmd.Position.ToString() : ScreenTextPositions.Center.ToString();
                     AutoSaveScreenshotIfEnabled();
                 }
@@ -2022,7 +2034,8 @@ namespace TXTesterLibraryWinForm
         /// Normalises an expected value to the text the application shows for its type. Integer
         /// "42" becomes "42.000000". Decimal "3.5" is scaled by a million to 3500000 and gets a
         /// point inserted six digits from the end, giving "3.500000"; extra digits are cut off, so
-        /// "1.2345678" gives "1.234567". Numbers are parsed with the current culture. Values that
+        /// "1.2345678" gives "1.234567", and at least seven digits are written, so "0.05" gives
+        /// "0.050000". Numbers are parsed with the current culture. Values that
         /// fail to parse are returned unchanged.
         /// </summary>
         public string GetStringFromTypedValue(VariableType type, string value)
@@ -2049,7 +2062,7 @@ namespace TXTesterLibraryWinForm
                             if (valDec != 0)
                             {
                                 valDec = valDec * Power(10, 6);
-                                string foo = (((long)valDec)).ToString();
+                                string foo = (((long)valDec)).ToString("D7");
                                 return foo.Insert(foo.Length - 6, ".");
                             }
                             else
@@ -2618,9 +2631,9 @@ namespace TXTesterLibraryWinForm
                 Array.Sort(xmlList);
 
                 if (caller == null && logPath != null)
-                        specLogPath = Path.Combine(Path.GetFullPath(logPath), "\\");
+                        specLogPath = Path.GetFullPath(logPath) + Path.DirectorySeparatorChar;
                 else 
-                    specLogPath = Path.Combine(Path.GetFullPath(inPath), "\\log\\");
+                    specLogPath = Path.Combine(Path.GetFullPath(inPath), "log") + Path.DirectorySeparatorChar;
             }
             else 
             if (File.Exists(inPath))

@@ -1956,8 +1956,9 @@ Options:
         }
 
         /// <summary>
-        /// Each key is replaced twice: first in its "$"-prefixed form, then bare. The prefixed form
-        /// must go first so that "${X}" is replaced as a whole and no stray "$" is left behind.
+        /// Each key is replaced twice: first in its "$"-prefixed form, then bare when it is a name in
+        /// braces, so a plain name in ordinary text stays. The prefixed form must go first so that
+        /// "${X}" is replaced as a whole and no stray "$" is left behind.
         /// Keys are applied in dictionary order, so a value that itself contains another key may or
         /// may not be expanded.
         /// </summary>
@@ -1972,14 +1973,14 @@ Options:
                 if (item.Value == NO_DATA || item.Value == NO_RECORD)
                 {
                     text = text
-                        .Replace("$" + item.Key, string.Empty)
-                        .Replace(item.Key, string.Empty);
+                        .Replace("$" + item.Key, string.Empty);
+                    if (item.Key.StartsWith("{") && item.Key.EndsWith("}")) text = text.Replace(item.Key, string.Empty);
                 }
                 else
                 {
                     text = text
-                        .Replace("$" + item.Key, item.Value)
-                        .Replace(item.Key, item.Value);
+                        .Replace("$" + item.Key, item.Value);
+                    if (item.Key.StartsWith("{") && item.Key.EndsWith("}")) text = text.Replace(item.Key, item.Value);
                 }
             }
             return text;
