@@ -38,7 +38,7 @@ public class MobileTests
         return device;
     }
 
-    // A device that refused a request has ended by itself.
+    // A device that already ended is stopped too.
     static void Stop(Process device)
     {
         try { device.Kill(); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { }
@@ -80,13 +80,16 @@ public class MobileTests
     }
 
     // Sends one framed JSON text to the device's port and gives the framed answer, empty when the
-    // connection closes without one.
-    static string SendFrame(string json)
+    // connection closes without one. A frame that declares more bytes than it holds is cut off.
+    static string SendFrame(string json, int declaredBytes = -1)
     {
-        using (var client = new TcpClient("127.0.0.1", MobileTester.MOBILE_TESTER_PORT))
+        using (var client = new TcpClient("127.0.0.1", MobileTester.MOBILE_TESTER_PORT) { ReceiveTimeout = 5000 })
         {
-            byte[] frame = Encoding.UTF8.GetBytes(string.Format(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, Encoding.UTF8.GetByteCount(json)) + json);
+            int length = Encoding.UTF8.GetByteCount(json);
+            byte[] frame = Encoding.UTF8.GetBytes(string.Format(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, declaredBytes < 0 ? length : declaredBytes) + json);
             client.GetStream().Write(frame, 0, frame.Length);
+            if (declaredBytes > length)
+                client.Client.Shutdown(SocketShutdown.Send);
             return new StreamReader(client.GetStream()).ReadToEnd();
         }
     }
@@ -100,36 +103,65 @@ public class MobileTests
             {
                 Assert.Contains("\"Ok\":true", SendFrame("{\"$type\":\"BXMobileTester.SetFieldCommandRequest, BXMobileTester\",\"ItemID\":\"n\",\"Value\":\"Grüße\"}"));
                 Assert.Equal("", SendFrame("{\"$type\":\"System.IO.FileInfo, mscorlib\",\"OriginalPath\":\"x\"}"));
+                // A refused or cut-off request leaves the device serving the next one.
+                Assert.Equal("", SendFrame("{\"$type\":\"BXMobileTester.SendTextCommandRequest, BXMobileTester\"}", 100));
+                Assert.Contains("\"Ok\":true", SendFrame("{\"$type\":\"BXMobileTester.GetFieldCommandRequest, BXMobileTester\",\"ItemID\":\"n\"}"));
             }
             finally
             {
                 Stop(device);
             }
         }
-        // A device whose answer names a foreign type gets no response object.
+        // A device whose answer names a foreign type gets no response object; one whose answer is
+        // cut off is an error.
         var listener = new TcpListener(IPAddress.Loopback, MobileTester.MOBILE_TESTER_PORT);
         listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
         listener.Start();
         var fakeDevice = new System.Threading.Thread(() =>
         {
-            using (TcpClient client = listener.AcceptTcpClient())
-            {
-                client.GetStream().Read(new byte[MobileTester.MOBILE_MAX_TCP_SIZE], 0, MobileTester.MOBILE_MAX_TCP_SIZE);
-                string json = "{\"$type\":\"System.IO.FileInfo, mscorlib\",\"OriginalPath\":\"x\"}";
-                byte[] frame = Encoding.UTF8.GetBytes(string.Format(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, json.Length) + json);
-                client.GetStream().Write(frame, 0, frame.Length);
-            }
+            for (int cut = 0; cut <= 10; cut += 10)
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    client.GetStream().Read(new byte[MobileTester.MOBILE_MAX_TCP_SIZE], 0, MobileTester.MOBILE_MAX_TCP_SIZE);
+                    string json = "{\"$type\":\"System.IO.FileInfo, mscorlib\",\"OriginalPath\":\"x\"}";
+                    byte[] frame = Encoding.UTF8.GetBytes(string.Format(MobileTester.MOBILE_HEADER_FORMAT, MobileTester.MOBILE_HEADER, json.Length + cut) + json);
+                    client.GetStream().Write(frame, 0, frame.Length);
+                }
         });
         fakeDevice.Start();
         try
         {
             var context = new MobileApplicationContext { ClientIPAddress = IPAddress.Loopback };
             Assert.Null(new MobileApplicationDistributor().Execute(context, new SendTextCommandRequest("x")));
+            var cutOff = System.Threading.Tasks.Task.Run(() => new MobileApplicationDistributor().Execute(context, new SendTextCommandRequest("x")));
+            Assert.ThrowsAny<Exception>(() => cutOff.Wait(10000));
         }
         finally
         {
             fakeDevice.Join();
             listener.Stop();
+        }
+    }
+
+    [Fact]
+    public void ADeviceThatAnswersLateIsStillLocated()
+    {
+        Environment.SetEnvironmentVariable(MobileLocator.ADDRESS_VARIABLE, "127.0.0.1");
+        using (var device = new UdpClient(new IPEndPoint(IPAddress.Loopback, MobileTester.MOBILE_TESTER_PORT)))
+        {
+            var lateDevice = new System.Threading.Thread(() =>
+            {
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                device.Receive(ref from);
+                System.Threading.Thread.Sleep(4000);
+                byte[] reply = Encoding.UTF8.GetBytes("BXReportConfiguration|Android|WH9|srv|db|0");
+                device.Send(reply, reply.Length, from);
+            });
+            lateDevice.Start();
+            var context = new MobileApplicationContext { Server = "srv", Database = "db", MobileApplicationId = "WH9", PlatformType = "Android" };
+            Assert.True(new MobileLocator().LocateClient(context));
+            Assert.Equal(IPAddress.Loopback, context.ClientIPAddress);
+            lateDevice.Join();
         }
     }
 

@@ -123,6 +123,8 @@ namespace BXMobileTester
                             if (asyncResult.AsyncWaitHandle.WaitOne(MobileTester.MOBILE_EXECUTOR_RECEIVE_TIMEOUT))
                             {
                               commandHeaderLen = networkStream.EndRead(asyncResult);
+                              if (commandHeaderLen == 0)
+                                throw new Exception(string.Format("Mobile Execute: Connection closed by: {0}", applicationContext.ClientIPAddress));
                               lenPos += commandHeaderLen;
                             }
                             else
@@ -474,6 +476,8 @@ namespace BXMobileTester
                   while (lenPos < commandRequestLen)
                   {
                     commandHeaderLen = networkStream.Read(commandHeaderBytes, lenPos, commandRequestLen - lenPos);
+                    if (commandHeaderLen == 0)
+                      throw new Exception(string.Format("Mobile Observer: Connection closed before the body arrived"));
                     lenPos += commandHeaderLen;
                   }
 
@@ -528,9 +532,8 @@ namespace BXMobileTester
           {
             Console.WriteLine("Exception: " + e.Message);
 
-            // Rethrowing inside the accept loop ends ObserverListen. The listener is then stopped
-            // and no further commands are accepted.
-            throw e;
+            // The failed connection is closed below and the loop accepts the next one.
+            continue;
           }
           finally
           {

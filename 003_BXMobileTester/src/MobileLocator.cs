@@ -36,7 +36,7 @@ namespace BXMobileTester
                 client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 bool retry = false;
                 // Up to three send attempts, each ending only through a SocketException. Any other
-                // exception leaves the loop and is rethrown.
+                // exception leaves the loop and is rethrown to the thread, which ends.
                 int retryCount = 3;
                 while (!retry && retryCount > 0)
                 {
@@ -51,20 +51,22 @@ namespace BXMobileTester
                         if (sendSize == dataSend.Length)
                         {
                             // Receive response
+                            IAsyncResult receiveAsyncResult = null;
                             while (!retry)
                             {
                                 // Receives from any sender. EndReceive overwrites this endpoint
                                 // with the sender's address.
                                 IPEndPoint iPEndPointAny = new IPEndPoint(IPAddress.Any, 55588);
-                                IAsyncResult receiveAsyncResult = client.BeginReceive(null, null);
-                                // On a 3-second timeout nothing happens and the inner loop
-                                // receives again. Only a valid reply or the caller's abort ends
-                                // it.
+                                if (receiveAsyncResult == null) receiveAsyncResult = client.BeginReceive(null, null);
+                                // On a 3-second timeout nothing happens and the inner loop waits
+                                // again for the same receive. Only a valid reply or the caller's
+                                // abort ends it.
                                 if (receiveAsyncResult.AsyncWaitHandle.WaitOne(3000))
                                 {
-                                    // Complete receive
-                                    dataSend = client.EndReceive(receiveAsyncResult, ref iPEndPointAny);
-                                    message = Encoding.UTF8.GetString(dataSend, 0, dataSend.Length);
+                                    // Complete receive; the query stays in dataSend for a retry.
+                                    byte[] dataReceived = client.EndReceive(receiveAsyncResult, ref iPEndPointAny);
+                                    receiveAsyncResult = null;
+                                    message = Encoding.UTF8.GetString(dataReceived, 0, dataReceived.Length);
                                     // Every datagram, including unrelated ones, arrives here. Only
                                     // the reply command below is acted on.
                                     if (iPEndPointAny.Address != IPAddress.Any && message != null)
@@ -129,6 +131,7 @@ namespace BXMobileTester
             {
                 if (client != null)
                 {
+                    client.Close();
                     client = null;
                 }
             }
@@ -142,17 +145,21 @@ namespace BXMobileTester
             // Resetting to Any first means a stale address from an earlier call cannot count as
             // success.
             applicationContext.ClientIPAddress = IPAddress.Any;
-            // Spawn the Locator in a thread
-            Thread thread = new Thread(() => Locator(applicationContext));
+            // Spawn the Locator in a thread; its failure, already printed, leaves the address unset.
+            Thread thread = new Thread(() => { try { Locator(applicationContext); } catch (Exception) { } });
             thread.IsBackground = true;
             thread.Start();
             // Allows 10 seconds overall. That covers the three 3-second send waits, but the
             // receive loop only ends by success or abort.
             thread.Join(10000);
-            if (thread.IsAlive)
+            // Aborting is the only way to stop a locator still waiting for a reply. The lock keeps
+            // the abort out of a context update in progress.
+            lock (dataLock)
             {
-                // Aborting is the only way to stop a locator still waiting for a reply.
-                thread.Abort();
+                if (thread.IsAlive)
+                {
+                    thread.Abort();
+                }
             }
             if (applicationContext.ClientIPAddress != IPAddress.Any)
             {
