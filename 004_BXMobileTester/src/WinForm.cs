@@ -407,6 +407,7 @@ namespace BXMobileTester
                                                     applicationContext.MobileApplicationId = cmdApplicationId;
                                                     applicationContext.PlatformType = cmdPlatformType;
                                                     applicationContext.ClientIPAddress = ipMobileEndPoint.Address;
+                                                    doEvents = true;
                                                 }
                                             }
                                         }
@@ -425,6 +426,7 @@ namespace BXMobileTester
             {
                 if (locatorClient != null)
                 {
+                    locatorClient.Close();
                     locatorClient = null;
                 }
             }
@@ -458,6 +460,7 @@ namespace BXMobileTester
     {
         Thread myTransponderThread = null;
         MobileClientDescriptor myClientDescriptor = null;
+        UdpClient myTransponderClient = null;
 
         bool myLocked = false;
 
@@ -475,7 +478,7 @@ namespace BXMobileTester
 
             try
             {
-                transponderClient = new UdpClient();
+                transponderClient = myTransponderClient = new UdpClient();
                 transponderClient.ExclusiveAddressUse = false;
                 transponderClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, MobileTester.MOBIL_MAX_UDP_SIZE);
                 transponderClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -598,6 +601,9 @@ namespace BXMobileTester
         public void Dispose()
         {
             myTransponderThread.Abort();
+            // The abort does not end a blocking receive; closing the socket does.
+            if (myTransponderClient != null)
+                myTransponderClient.Close();
         }
     }
     // --------------------------------------------------------------------------------
@@ -606,6 +612,7 @@ namespace BXMobileTester
         JSONParameters myJSONParameters = null;
         MobileProcessor myCommandProcessor = null;
         Thread myObserverThread = null;
+        TcpListener myObserverListener = null;
 
         public MobileObserver(MobileProcessor commandProcessor)
         {
@@ -624,7 +631,7 @@ namespace BXMobileTester
 
             try
             {
-                observerListener = new TcpListener(new IPEndPoint(IPAddress.Any, MobileTester.MOBIL_TESTER_PORT));
+                observerListener = myObserverListener = new TcpListener(new IPEndPoint(IPAddress.Any, MobileTester.MOBIL_TESTER_PORT));
                 observerListener.ExclusiveAddressUse = false;
                 observerListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveBuffer, MobileTester.MOBIL_MAX_TCP_SIZE);
                 observerListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -792,6 +799,9 @@ namespace BXMobileTester
         public void Dispose()
         {
             myObserverThread.Abort();
+            // The abort does not end a blocking accept; stopping the listener does.
+            if (myObserverListener != null)
+                myObserverListener.Stop();
         }
 
     }
