@@ -106,7 +106,8 @@ namespace TxTestRunner
         {
             try
             {
-                if ( this.myGrid.SelectedRows.Count > 0 )
+                // A restore still running ignores another click.
+                if ( this.myGrid.SelectedRows.Count > 0 && ( myRestoreThread == null || !myRestoreThread.IsAlive ) )
                 {
                     // The name is read from the text box before the thread starts. The worker then
                     // reads the field, so whatever the user typed is what gets restored into.
@@ -116,8 +117,6 @@ namespace TxTestRunner
 
                     myProgressBar.Value = 0;
 
-                    // A new thread is started on every click with no check on the previous one, so
-                    // pressing Restore twice runs two restores at once.
                     myRestoreThread = new Thread ( new ParameterizedThreadStart ( RestoreThreadWorker ) );
                     // The backup's Position (FILE= number within the file) is passed, not the grid
                     // row index.

@@ -380,7 +380,7 @@ namespace TxTestRunner
 		{
 			FillControls();
 
-			if ( this.ShowDialog(this.ParentForm) == DialogResult.OK )
+			if ( this.ShowDialog(parentForm) == DialogResult.OK )
 			{
 				SetSettings();
 				((RunnerForm)parentForm).RefreshToolbarButtons();

@@ -859,8 +859,9 @@ namespace TxTestRunner
         /// </summary>
         protected void OnRunButtonPressed()
         {
-            // Only start new run if currently not running
-            if (myRunningState == RunningState.NotRunning && myNodeDict != null && myNodeDict.Count > 0)
+            // Only start new run if currently not running, nor still ending a stopped run
+            if (myRunningState == RunningState.NotRunning && myNodeDict != null && myNodeDict.Count > 0
+                && (myTestRunnerThread == null || !myTestRunnerThread.IsAlive) && (myAfterRunThread == null || !myAfterRunThread.IsAlive))
             {
                 myTestsToRun = new List<TestSuiteTestGroupTest>();
                 foreach (TreeNode node in myNodeDict.Keys)
@@ -927,7 +928,7 @@ namespace TxTestRunner
         /// <summary>
         /// Example: with DBBackup, FullBackup and FullBackupOnlyOnce all on, the first run in this
         /// session makes a full backup and every later run does not. The flag is set on every run
-        /// that has backups enabled, and it is never reset while the form is open.
+        /// that has full backups enabled, and it is never reset while the form is open.
         /// </summary>
         private void SetSuiteAutomaticBackupProperties()
         {
@@ -940,7 +941,8 @@ namespace TxTestRunner
                 if(Settings.Default.FullBackupOnlyOnce && myFullBackupHappenedAlready)
                     mySuite.AutomaticBackupFullBackup = false;
 
-                myFullBackupHappenedAlready = true;
+                if(Settings.Default.FullBackup)
+                    myFullBackupHappenedAlready = true;
             }
             else
             {
