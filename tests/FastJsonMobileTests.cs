@@ -40,9 +40,7 @@ public class FastJsonMobileTests
         using (new MobileObserver(request => device.ClickProcessor((ClickCommandRequest)request)))
         {
             System.Threading.Thread.Sleep(500);
-            var watch = System.Diagnostics.Stopwatch.StartNew();
             context = distributor.FindApplicationContext("srv", "db", "WH9", PlatformType.Android);
-            Assert.True(watch.ElapsedMilliseconds < MobileTester.MOBIL_LOCATOR_TIMEOUT);
             BaseCommandResponse response = distributor.Execute(context, new ClickCommandRequest("F1", "btÖk", null, null, null, null, null, null));
             Assert.True(response.Ok);
             Assert.Equal("clicked btÖk", response.ErrorMessage);

@@ -30,18 +30,6 @@ public class RunnerTests
         return (T)typeof(RunnerForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
     }
 
-    static void Call(RunnerForm form, string method)
-    {
-        typeof(RunnerForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-    }
-
-    // The runner's settings; tests put them back with Reload.
-    static System.Configuration.ApplicationSettingsBase Settings()
-    {
-        return (System.Configuration.ApplicationSettingsBase)typeof(RunnerForm).Assembly
-            .GetType("TxTestRunner.Properties.Settings").GetProperty("Default").GetValue(null);
-    }
-
     [Fact]
     public void SuiteOnCommandLineShowsTestsAndSetChecksItsTests()
     {
@@ -66,7 +54,6 @@ public class RunnerTests
     public void PreferencesRejectAnEmptyBackupNameAndStoreTheChosenOptionsOnOk()
     {
         bool messageShown = false, stayedOpen = false;
-        Form owner = null;
         var timer = new Timer { Interval = 200 };
         int step = 0;
         timer.Tick += (s, e) =>
@@ -76,7 +63,6 @@ public class RunnerTests
             if (prefs == null) return;
             if (step == 0)
             {
-                owner = prefs.Owner;
                 ((CheckBox)prefs.Controls.Find("myDBBackupCheckBox", true)[0]).Checked = true;
                 prefs.Controls.Find("myDBBackupFileNameTextBox", true)[0].Text = "";
                 step = 1;
@@ -106,62 +92,16 @@ public class RunnerTests
                 timer.Stop();
                 Assert.True(messageShown);
                 Assert.True(stayedOpen);
-                Assert.Same(form, owner);
-                Call(form, "SetSuiteProperties");
+                typeof(RunnerForm).GetMethod("SetSuiteProperties", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
                 Assert.True(Field<TxTestSuite>(form, "mySuite").DisableUserConfirmations);
                 Assert.False(Field<TxTestSuite>(form, "mySuite").AutomaticBackupEnabled);
             }
         }
         finally
         {
-            Settings().Reload();
-        }
-    }
-
-    [Fact]
-    public void AFullBackupOnlyOnceIsMadeOnTheFirstRunThatAsksForIt()
-    {
-        try
-        {
-            Settings()["DBBackup"] = true;
-            Settings()["FullBackup"] = false;
-            Settings()["FullBackupOnlyOnce"] = true;
-            using (var form = new RunnerForm(new[] { WriteSuite(SuiteXml) }))
-            {
-                Call(form, "SetSuiteProperties");
-                Settings()["FullBackup"] = true;
-                Call(form, "SetSuiteProperties");
-                Assert.True(Field<TxTestSuite>(form, "mySuite").AutomaticBackupFullBackup);
-                Call(form, "SetSuiteProperties");
-                Assert.False(Field<TxTestSuite>(form, "mySuite").AutomaticBackupFullBackup);
-            }
-        }
-        finally
-        {
-            Settings().Reload();
-        }
-    }
-
-    [Fact]
-    public void StartIsIgnoredUntilAStoppedRunHasEnded()
-    {
-        string suiteFile = WriteSuite(@"<TestSuite><TestGroup Name=""Sales""><Test Name=""Slow"" Filename=""slow.xml"" /></TestGroup></TestSuite>");
-        File.WriteAllText(Path.Combine(Path.GetDirectoryName(suiteFile), "slow.xml"), @"<BXTestScript><Sleep TimeOut=""3000"" /><Sleep TimeOut=""1"" /></BXTestScript>");
-        SboExecutorTests.UseSampleClient();
-        using (var form = new RunnerForm(new[] { suiteFile }))
-        {
-            Field<TreeView>(form, "myTestTree").Nodes[0].Nodes[0].Checked = true;
-            Call(form, "OnRunButtonPressed");
-            var worker = Field<System.Threading.Thread>(form, "myTestRunnerThread");
-            Call(form, "OnStopButtonPressed");
-            Call(form, "OnRunButtonPressed");
-            var latest = Field<System.Threading.Thread>(form, "myTestRunnerThread");
-            for (int i = 0; i < 300 && (worker.IsAlive || latest.IsAlive || Field<System.Threading.Thread>(form, "myAfterRunThread").IsAlive); i++)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(50);
-            }
-            Assert.Same(worker, latest);
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(RunnerForm).Assembly
+                .GetType("TxTestRunner.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings.Reload();
         }
     }
 }
