@@ -12,11 +12,11 @@ namespace TxLocalization
         {
             for (int i = 0; i < parameters.Length; i += 2)
             {
-                string str = parameters[i] as string;
-                object obj2 = parameters[i + 1];
+                string key = parameters[i] as string;
+                object value = parameters[i + 1];
                 // Each pass works on the already-replaced text, so a later token can match inside
                 // an earlier value.
-                text = text.Replace(str, string.Format(formatProvider, "{0}", new object[] { obj2 }));
+                text = text.Replace(key, string.Format(formatProvider, "{0}", value));
             }
             return text;
         }
