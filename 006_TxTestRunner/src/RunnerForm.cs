@@ -1082,9 +1082,9 @@ namespace TxTestRunner
         /// </summary>
         private void ResetNodeRelatives(TreeNode treeNode)
         {
-            foreach (TreeNode treeNode1 in treeNode.Nodes)
+            foreach (TreeNode child in treeNode.Nodes)
             {
-                treeNode1.Checked = false;
+                child.Checked = false;
             }
         }
 
@@ -1103,9 +1103,9 @@ namespace TxTestRunner
                 if (treeNode.Parent != null && !treeNode.Parent.Checked)
                     treeNode.Parent.Checked = true;
 
-                foreach (TreeNode treeNode1 in treeNode.Nodes)
+                foreach (TreeNode child in treeNode.Nodes)
                 {
-                    treeNode1.Checked = true;
+                    child.Checked = true;
                 }
             }
             finally
@@ -1390,21 +1390,21 @@ namespace TxTestRunner
             // not a number.
             if ((ModifierKeys & Keys.Shift) == 0)
             {
-                var location = Settings.Default.RunnerFormInitialLocation;
-                var location2 = new Point(0, 0);
-                var size2 = this.Size;
+                var bounds = Settings.Default.RunnerFormInitialLocation;
+                var location = new Point(0, 0);
+                var size = this.Size;
 
-                if (!string.IsNullOrWhiteSpace(location))
+                if (!string.IsNullOrWhiteSpace(bounds))
                 {
-                    var parts = location.Split(',');
+                    var parts = bounds.Split(',');
                     if (parts.Length >= 2)
-                        location2 = new Point(int.Parse(parts[0]), int.Parse(parts[1]));
+                        location = new Point(int.Parse(parts[0]), int.Parse(parts[1]));
                     if (parts.Length >= 4)
-                        size2 = new Size(int.Parse(parts[2]), int.Parse(parts[3]));
+                        size = new Size(int.Parse(parts[2]), int.Parse(parts[3]));
                 }
 
-                this.Size = size2;
-                this.Location = location2;
+                this.Size = size;
+                this.Location = location;
             }
         }
 
@@ -1415,15 +1415,14 @@ namespace TxTestRunner
             // size.
             if ((ModifierKeys & Keys.Shift) == 0)
             {
-                var location2 = this.Location;
-                var size2 = this.Size;
+                var location = this.Location;
+                var size = this.Size;
                 if (this.WindowState != FormWindowState.Normal)
                 {
-                    location2 = this.RestoreBounds.Location;
-                    size2 = this.RestoreBounds.Size;
+                    location = this.RestoreBounds.Location;
+                    size = this.RestoreBounds.Size;
                 }
-                var location = string.Join(",", new object[] { location2.X, location2.Y, size2.Width, size2.Height });
-                Settings.Default.RunnerFormInitialLocation = location;
+                Settings.Default.RunnerFormInitialLocation = string.Join(",", location.X, location.Y, size.Width, size.Height);
                 Settings.Default.Save();
             }
         }
