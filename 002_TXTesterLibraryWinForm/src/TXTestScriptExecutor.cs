@@ -535,7 +535,6 @@ namespace TXTesterLibraryWinForm
                         Directory.CreateDirectory(specLogPath);
                     }
 
-                    FileInfo fileInfo = new FileInfo(file);
                     XmlLogPath = Path.Combine(specLogPath, Path.GetFileNameWithoutExtension(file) + ".log.xml");
                 }
             }
@@ -672,10 +671,9 @@ namespace TXTesterLibraryWinForm
                     // A failing command implements IBXTestScriptCommand with a status set by
                     // CommandExecutionStarted; its text goes to the GUI and, together with the
                     // status, to the console message.
-                    IBXTestScriptCommand iCmd = (IBXTestScriptCommand)cmd;
-                    TesterGUI.Error("" + lineIndex, iCmd.ExecutionStatus.Text);
-                    IBXTestScriptCommand execCmd = (IBXTestScriptCommand)cmd;
-                    myLastErrorMessage = execCmd.ExecutionStatus.Status + "\n" + execCmd.ExecutionStatus.Text;
+                    IBXTestScriptCommand failedCmd = (IBXTestScriptCommand)cmd;
+                    TesterGUI.Error("" + lineIndex, failedCmd.ExecutionStatus.Text);
+                    myLastErrorMessage = failedCmd.ExecutionStatus.Status + "\n" + failedCmd.ExecutionStatus.Text;
                     break;
                 }
                 TesterGUI.StepHappened();
@@ -1205,9 +1203,7 @@ namespace TXTesterLibraryWinForm
         public void AutoSaveScreenshotIfEnabled()
         {
             if (!myTestParams.AlwaysTakeScreenShots) return;
-            var file = myFile;
-
-            string realFile = Path.GetFileName(file + ++myImageCounter + ".png");
+            string realFile = Path.GetFileName(myFile + ++myImageCounter + ".png");
             SaveScreenshot(null, realFile);
 
             myCommentForNextScreenshot = null;
@@ -1328,7 +1324,7 @@ namespace TXTesterLibraryWinForm
                         // below are mapped, and each must match exactly in upper case.
                         var key = default(KeyboardInput.SpecialKeys); //Initialize with non value specifiers for tab, arrow etc.
 
-                        string sqlText = msg;
+                        string textToSend = msg;
 
                         //Check for "special" commands that specify behaviour
                         switch (msg)
@@ -1395,8 +1391,8 @@ namespace TXTesterLibraryWinForm
                                 // holding "xyz", "${abc}" becomes "${xyz}" and then "xyz". Text
                                 // that matches no variable survives unchanged once the "$", "{"
                                 // and "}" characters are stripped.
-                                sqlText = SubstituteVariable("${" + sqlText + "}");
-                                sqlText = sqlText.Replace("$", "").Replace("{", "").Replace("}", "");
+                                textToSend = SubstituteVariable("${" + textToSend + "}");
+                                textToSend = textToSend.Replace("$", "").Replace("{", "").Replace("}", "");
                                 break;
                         }
 
@@ -1406,18 +1402,18 @@ namespace TXTesterLibraryWinForm
                             // like in the screenshot comment; the emptied text that follows sends
                             // nothing further.
                             TxApp.SendKey(key);
-                            displayText += "{" + sqlText + "}";
-                            sqlText = string.Empty;
+                            displayText += "{" + textToSend + "}";
+                            textToSend = string.Empty;
                         }
 
-                        if (!sqlText.Contains("$"))
+                        if (!textToSend.Contains("$"))
                         {
-                            TxApp.SendText(sqlText);
+                            TxApp.SendText(textToSend);
 
-                            displayText += sqlText;
+                            displayText += textToSend;
                         }
 
-                        DebugLog("Sending Text [" + sqlText + "]", "Execute(BXTestScriptSendText)");
+                        DebugLog("Sending Text [" + textToSend + "]", "Execute(BXTestScriptSendText)");
                     }
 
                     // The collected text labels the automatic screenshot taken just after, which
@@ -2062,8 +2058,8 @@ namespace TXTesterLibraryWinForm
                             if (valDec != 0)
                             {
                                 valDec = valDec * Power(10, 6);
-                                string foo = (((long)valDec)).ToString("D7");
-                                return foo.Insert(foo.Length - 6, ".");
+                                string digits = ((long)valDec).ToString("D7");
+                                return digits.Insert(digits.Length - 6, ".");
                             }
                             else
                             {
@@ -2144,7 +2140,7 @@ namespace TXTesterLibraryWinForm
                     if (ctx.Exception != null) throw ctx.Exception;
 
                     string fieldVal;
-                    string p = SubstituteVariable(cmd.Value);
+                    string expectedValue = SubstituteVariable(cmd.Value);
 
                     if (cmd.ValueType == VariableType.ListView)
                     {
@@ -2156,11 +2152,9 @@ namespace TXTesterLibraryWinForm
                         fieldVal = GetValue(ctx.Item);
                     }
 
-                    string val = p;
-
                     // The UI value is the left operand, reported as "found", and the expected
                     // value is the right one.
-                    compare(fieldVal, val, cmd.Op);
+                    compare(fieldVal, expectedValue, cmd.Op);
 
                     // The enabled state is checked only after the value matched, so a value
                     // mismatch is the one reported when both differ.
@@ -2528,8 +2522,6 @@ namespace TXTesterLibraryWinForm
 
                 System.Threading.Thread.Sleep(5000);
 
-                var checkpoints = new Dictionary<string, string>();
-
                 //now the screen capture should be ready, we'll send a comment, that allows the comment image properties be filled in.
                 System.Threading.Thread.Sleep(1000);
 
@@ -2626,7 +2618,6 @@ namespace TXTesterLibraryWinForm
 
             if (Directory.Exists(inPath))
             {
-                xmlList = new string[Directory.GetFiles(inPath, "*.xml").Length];
                 xmlList = Directory.GetFiles(inPath, "*.xml");
                 Array.Sort(xmlList);
 
@@ -2976,34 +2967,34 @@ namespace TXTesterLibraryWinForm
 
                 if (argString.Contains("/fullbackup:"))
                 {
-                    var p1 = Path.GetFullPath(argString.Replace("/fullbackup:", ""));
-                    var p2 = Path.GetDirectoryName(p1);
+                    var fullPath = Path.GetFullPath(argString.Replace("/fullbackup:", ""));
+                    var dirPath = Path.GetDirectoryName(fullPath);
                     // Backup, script and executable paths are accepted only when their parent
                     // directory exists; otherwise a message is printed and the option is ignored.
                     // Both backup options write the same BackupPath, so the last one given wins.
-                    if (p2 != null && Directory.Exists(p2))
+                    if (dirPath != null && Directory.Exists(dirPath))
                     {
                         testParams.BackupPath = argString.Replace("/fullbackup:", "");
                         testParams.FullBackup = true;
                     }
                     else
                     {
-                        Console.WriteLine(p2 + " doesn't exist.");
+                        Console.WriteLine(dirPath + " doesn't exist.");
                     }
                 }
                 else
                 if (argString.Contains("/autobackup:"))
                 {
-                    var p1 = Path.GetFullPath(argString.Replace("/autobackup:", ""));
-                    var p2 = Path.GetDirectoryName(p1);
-                    if (p2 != null && Directory.Exists(p2))
+                    var fullPath = Path.GetFullPath(argString.Replace("/autobackup:", ""));
+                    var dirPath = Path.GetDirectoryName(fullPath);
+                    if (dirPath != null && Directory.Exists(dirPath))
                     {
                         testParams.BackupPath = argString.Replace("/autobackup:", "");
                         testParams.AutoBackup = true;
                     }
                     else
                     {
-                        Console.WriteLine(p2 + " doesn't exist.");
+                        Console.WriteLine(dirPath + " doesn't exist.");
                     }
                 }
                 else if (argString.Contains("/file:"))
@@ -3021,14 +3012,12 @@ namespace TXTesterLibraryWinForm
                 }
                 else if (argString.StartsWith("/connectionstring:"))
                 {
-                    var str = arg.Substring("/connectionstring:".Length);
-                    testParams.SQLConnectionString = str;
+                    testParams.SQLConnectionString = arg.Substring("/connectionstring:".Length);
                 }
                 else if (argString.StartsWith("/hanaschema:"))
                 {
                     //arg = /HANASchema:<schema>
-                    var str = arg.Substring("/hanaschema:".Length);
-                    testParams.HANASchema = str;
+                    testParams.HANASchema = arg.Substring("/hanaschema:".Length);
                 }
                 else if (argString.StartsWith("/voice"))
                 {
@@ -3038,21 +3027,20 @@ namespace TXTesterLibraryWinForm
                 }
                 else if (argString.Contains("/executable:"))
                 {
-                    var p1 = Path.GetFullPath(arg.Substring("/executable:".Length));
-                    var p2 = Path.GetDirectoryName(p1);
-                    if (!string.IsNullOrEmpty(p2) && Directory.Exists(p2))
+                    var fullPath = Path.GetFullPath(arg.Substring("/executable:".Length));
+                    var dirPath = Path.GetDirectoryName(fullPath);
+                    if (!string.IsNullOrEmpty(dirPath) && Directory.Exists(dirPath))
                     {
                         testParams.Executable = arg.Substring("/executable:".Length);
                     }
                     else
                     {
-                        Console.WriteLine(p2 + " doesn't exist.");
+                        Console.WriteLine(dirPath + " doesn't exist.");
                     }
                 }
                 else if (argString.Contains("/arguments:"))
                 {
-                    var str = arg.Substring("/arguments:".Length);
-                    testParams.Arguments = str;
+                    testParams.Arguments = arg.Substring("/arguments:".Length);
                 }
             }
         }
