@@ -24,44 +24,44 @@ namespace BXMobileTester
             try
             {
                 // Initialize
-                IPEndPoint iPEndPointBroadcast = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable(ADDRESS_VARIABLE) ?? IPAddress.Broadcast.ToString()), 55588);
+                IPEndPoint iPEndPointBroadcast = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable(ADDRESS_VARIABLE) ?? IPAddress.Broadcast.ToString()), MobileTester.MOBILE_TESTER_PORT);
                 // The request has five pipe-separated fields. Any '|' inside a context value
                 // shifts the fields the device sees.
-                string message = String.Format("{0}|{1}|{2}|{3}|{4}", "BXQueryConfiguration", applicationContext.PlatformType, applicationContext.MobileApplicationId, applicationContext.Server, applicationContext.Database);
+                string message = String.Format("{0}|{1}|{2}|{3}|{4}", MobileTester.MOBILE_TESTER_QUERYCONFIG, applicationContext.PlatformType, applicationContext.MobileApplicationId, applicationContext.Server, applicationContext.Database);
                 byte[] dataSend = Encoding.UTF8.GetBytes(message);
                 // Send request
                 client = new UdpClient();
                 // Address reuse lets several locators share the port on one machine.
                 client.Client.ExclusiveAddressUse = false;
                 client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                bool retry = false;
+                bool located = false;
                 // Up to three send attempts, each ending only through a SocketException. Any other
                 // exception leaves the loop and is rethrown to the thread, which ends.
-                int retryCount = 3;
-                while (!retry && retryCount > 0)
+                int retryCount = MobileTester.MOBILE_LOCATOR_ATTEMP_COUNT;
+                while (!located && retryCount > 0)
                 {
                     try
                     {
                         // Send request
                         retryCount--;
                         IAsyncResult sendAsyncResult = client.BeginSend(dataSend, dataSend.Length, iPEndPointBroadcast, null, null);
-                        if (!sendAsyncResult.AsyncWaitHandle.WaitOne(3000)) throw new Exception("Mobile Locator: Send timeout");   // Send timeout
+                        if (!sendAsyncResult.AsyncWaitHandle.WaitOne(MobileTester.MOBILE_LOCATOR_SEND_TIMEOUT)) throw new Exception("Mobile Locator: Send timeout");   // Send timeout
                         // Complete send, send size check
                         int sendSize = client.EndSend(sendAsyncResult);
                         if (sendSize == dataSend.Length)
                         {
                             // Receive response
                             IAsyncResult receiveAsyncResult = null;
-                            while (!retry)
+                            while (!located)
                             {
                                 // Receives from any sender. EndReceive overwrites this endpoint
                                 // with the sender's address.
-                                IPEndPoint iPEndPointAny = new IPEndPoint(IPAddress.Any, 55588);
+                                IPEndPoint iPEndPointAny = new IPEndPoint(IPAddress.Any, MobileTester.MOBILE_TESTER_PORT);
                                 if (receiveAsyncResult == null) receiveAsyncResult = client.BeginReceive(null, null);
                                 // On a 3-second timeout nothing happens and the inner loop waits
                                 // again for the same receive. Only a valid reply or the caller's
                                 // abort ends it.
-                                if (receiveAsyncResult.AsyncWaitHandle.WaitOne(3000))
+                                if (receiveAsyncResult.AsyncWaitHandle.WaitOne(MobileTester.MOBILE_LOCATOR_RECEIVE_TIMEOUT))
                                 {
                                     // Complete receive; the query stays in dataSend for a retry.
                                     byte[] dataReceived = client.EndReceive(receiveAsyncResult, ref iPEndPointAny);
@@ -77,7 +77,7 @@ namespace BXMobileTester
                                             string command = parts[0];
                                             switch (command)
                                             {
-                                                case "BXReportConfiguration":
+                                                case MobileTester.MOBILE_TESTER_REPORTCONFIG:
                                                     // The reply needs exactly six fields: command,
                                                     // platform, application id, server, database,
                                                     // result.
@@ -92,7 +92,7 @@ namespace BXMobileTester
                                                         // ignored and the wait continues.
                                                         if (_result == "0")
                                                         {
-                                                            // Setting retry here ends both loops after this
+                                                            // Setting located here ends both loops after this
                                                             // reply.
                                                             lock (dataLock)
                                                             {
@@ -103,7 +103,7 @@ namespace BXMobileTester
                                                                 // IPAddress.Any, so it is written last among the
                                                                 // outputs it relies on.
                                                                 applicationContext.ClientIPAddress = iPEndPointAny.Address;
-                                                                retry = true;
+                                                                located = true;
                                                             }
                                                         }
                                                     }
@@ -151,7 +151,7 @@ namespace BXMobileTester
             thread.Start();
             // Allows 10 seconds overall. That covers the three 3-second send waits, but the
             // receive loop only ends by success or abort.
-            thread.Join(10000);
+            thread.Join(MobileTester.MOBILE_LOCATOR_TIMEOUT);
             // Aborting is the only way to stop a locator still waiting for a reply. The lock keeps
             // the abort out of a context update in progress.
             lock (dataLock)
