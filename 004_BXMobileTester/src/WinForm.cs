@@ -121,7 +121,7 @@ namespace BXMobileTester
                     string cmdTextOut = JSON.ToJSON(commandRequest, myJSONParameters);
 				    
                     StringBuilder commandBinaryOut = new StringBuilder();
-                    commandBinaryOut.AppendFormat("{0}{1:D6}", MobileTester.MOBIL_HEADER, System.Text.Encoding.UTF8.GetByteCount(cmdTextOut));
+                    commandBinaryOut.AppendFormat(MobileTester.MOBIL_HEADER_FORMAT, MobileTester.MOBIL_HEADER, System.Text.Encoding.UTF8.GetByteCount(cmdTextOut));
                     commandBinaryOut.Append(cmdTextOut);
                     byte[] commandBinaryOutBytes = System.Text.Encoding.UTF8.GetBytes(commandBinaryOut.ToString());
 
@@ -285,25 +285,23 @@ namespace BXMobileTester
         {
             MobileApplicationContext result = null;
 
-            string localKey = MobileApplicationContext.CreateKey(server, database, applicationId);
+            string applicationContextKey = MobileApplicationContext.CreateKey(server, database, applicationId);
 
-            Dictionary<string, MobileApplicationContext> localList = null;
-            if (myApplicationContextGroups.TryGetValue(localKey, out localList))
+            Dictionary<string, MobileApplicationContext> applicationContextGroup = null;
+            if (myApplicationContextGroups.TryGetValue(applicationContextKey, out applicationContextGroup))
             {
                 if (!string.IsNullOrEmpty(platformType))
                 {
-                    result = null;
-                    if (localList.TryGetValue(platformType, out result))
+                    if (applicationContextGroup.TryGetValue(platformType, out result))
                     {
                         return result;
                     }
                 }
                 else
                 {
-                    foreach (MobileApplicationContext applicationContext in localList.Values)
+                    foreach (MobileApplicationContext applicationContext in applicationContextGroup.Values)
                     {
-                        result = applicationContext;
-                        return result;
+                        return applicationContext;
                     }
                 }
             }
@@ -373,8 +371,8 @@ namespace BXMobileTester
                 locatorClient = new UdpClient();
                 locatorClient.Send(commandBinaryOut, commandBinaryOut.Length, ipLocatorEndPoint);
 
-                bool doEvents = false;
-                while (doEvents == false)
+                bool located = false;
+                while (!located)
                 {
                     IPEndPoint ipMobileEndPoint = new IPEndPoint(IPAddress.Any, MobileTester.MOBIL_TESTER_PORT);
                     commandBinaryOut = locatorClient.Receive(ref ipMobileEndPoint);
@@ -407,7 +405,7 @@ namespace BXMobileTester
                                                     applicationContext.MobileApplicationId = cmdApplicationId;
                                                     applicationContext.PlatformType = cmdPlatformType;
                                                     applicationContext.ClientIPAddress = ipMobileEndPoint.Address;
-                                                    doEvents = true;
+                                                    located = true;
                                                 }
                                             }
                                         }
@@ -434,11 +432,9 @@ namespace BXMobileTester
 
         public bool LocateClient(MobileApplicationContext applicationContext)
         {
-            Thread locatorThread = null;
-
             applicationContext.ClientIPAddress = IPAddress.Any;
 
-            locatorThread = new Thread(() => Locator(applicationContext));
+            Thread locatorThread = new Thread(() => Locator(applicationContext));
             locatorThread.IsBackground = true;
             locatorThread.Start();
             locatorThread.Join(MobileTester.MOBIL_LOCATOR_TIMEOUT);
@@ -494,7 +490,7 @@ namespace BXMobileTester
 
                         string[] cmdCommand = cmdTextIn.Split('|');
                         bool cmdResult = false;
-                        string cmdException = string.Empty;
+                        string cmdErrorMessage = string.Empty;
                         if (cmdCommand.Length > 0)
                         {
                             string cmdType = cmdCommand[0];
@@ -558,10 +554,10 @@ namespace BXMobileTester
                                     }
                                     else
                                     {
-                                        cmdException = "Already locked";
+                                        cmdErrorMessage = "Already locked";
                                     }
 
-                                    cmdTextIn = string.Format("{0}|{1}", (cmdResult) ? MobileTester.MOBIL_TESTER_OK : MobileTester.MOBIL_TESTER_ERROR, cmdException);
+                                    cmdTextIn = string.Format("{0}|{1}", (cmdResult) ? MobileTester.MOBIL_TESTER_OK : MobileTester.MOBIL_TESTER_ERROR, cmdErrorMessage);
                                     commandBinaryOut = System.Text.Encoding.UTF8.GetBytes(cmdTextIn);
                                     transponderClient.Send(commandBinaryOut, commandBinaryOut.Length, ipLocatorEndPoint);
                                     break;
@@ -573,10 +569,10 @@ namespace BXMobileTester
                                     }
                                     else
                                     {
-                                        cmdException = "Not locked";
+                                        cmdErrorMessage = "Not locked";
                                     }
 
-                                    cmdTextIn = string.Format("{0}|{1}", (cmdResult) ? MobileTester.MOBIL_TESTER_OK : MobileTester.MOBIL_TESTER_ERROR, cmdException);
+                                    cmdTextIn = string.Format("{0}|{1}", (cmdResult) ? MobileTester.MOBIL_TESTER_OK : MobileTester.MOBIL_TESTER_ERROR, cmdErrorMessage);
                                     commandBinaryOut = System.Text.Encoding.UTF8.GetBytes(cmdTextIn);
                                     transponderClient.Send(commandBinaryOut, commandBinaryOut.Length, ipLocatorEndPoint);
                                     break;
@@ -693,7 +689,7 @@ namespace BXMobileTester
                                             string cmdTextOut = JSON.ToJSON(commandResponse, myJSONParameters);
 
                                             StringBuilder commandBinaryOut = new StringBuilder();
-                                            commandBinaryOut.AppendFormat("{0}{1:D6}", MobileTester.MOBIL_HEADER, System.Text.Encoding.UTF8.GetByteCount(cmdTextOut));
+                                            commandBinaryOut.AppendFormat(MobileTester.MOBIL_HEADER_FORMAT, MobileTester.MOBIL_HEADER, System.Text.Encoding.UTF8.GetByteCount(cmdTextOut));
                                             commandBinaryOut.Append(cmdTextOut);
                                             byte[] commandBinaryOutBytes = System.Text.Encoding.UTF8.GetBytes(commandBinaryOut.ToString());
 
