@@ -6,7 +6,7 @@ using System.Text;
 using fastjson::BXMobileTester;
 using Xunit;
 
-// The older mobile tester (004) over the fastJSON stand-in; it shares the device port with the others.
+// The older mobile tester (BXMobileTesterFastJSON) over the fastJSON stand-in; it shares the device port with the others.
 [Collection("Executor")]
 public class FastJsonMobileTests
 {

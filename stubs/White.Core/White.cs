@@ -1,10 +1,10 @@
 /*
  * Stand-in for White.Core, the Windows UI automation library, which NuGet does not serve and which
- * needs Windows UI automation (not under Mono). Only the members the WinForms executor (002)
- * calls. The program under test is a WinForms program, so Attach runs it inside this process, on
- * a UI thread of its own, in place of the separate process it was started in; its forms and
- * controls are found by their Name (the automation id), and clicks, text, key presses and reads
- * act on the real controls on their own thread.
+ * needs Windows UI automation (not under Mono). Only the members the WinForms executor
+ * (TXTesterLibraryWinForm) calls. The program under test is a WinForms program, so Attach runs it
+ * inside this process, on a UI thread of its own, in place of the separate process it was started
+ * in; its forms and controls are found by their Name (the automation id), and clicks, text, key
+ * presses and reads act on the real controls on their own thread.
  */
 using System;
 using System.Collections.Generic;

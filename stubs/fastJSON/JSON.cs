@@ -1,8 +1,9 @@
 /*
  * Stand-in for fastJSON, which NuGet does not serve: only the members the older mobile tester
- * (004) calls, handing the work on to Newtonsoft.Json. Objects are written with their type inline
- * as "$type": "Namespace.Type, Assembly", so ToObject rebuilds the same class; Parse gives the
- * plain tree (dictionaries, lists and values) that the type check walks before that.
+ * (BXMobileTesterFastJSON) calls, handing the work on to Newtonsoft.Json. Objects are written
+ * with their type inline as "$type": "Namespace.Type, Assembly", so ToObject rebuilds the same
+ * class; Parse gives the plain tree (dictionaries, lists and values) that the type check walks
+ * before that.
  */
 using System.Collections.Generic;
 using System.Linq;
