@@ -231,8 +231,6 @@ namespace TXTesterLibrary
             // The file is read as UTF-16 to match SaveVariablesToFile.
             using (StreamReader fs = new StreamReader(path, Encoding.Unicode))
             {
-                char[] delTwo = new char[] { SEPARATOR_CHAR };
-
                 string line;
                 int iPos;
                 string key, value;
@@ -449,9 +447,9 @@ Options:
             // check other params
             for (Int32 i = 0; i < args.Length; i++)
             {
-                string tmp = args[i].ToLower();
+                string argString = args[i].ToLower();
 
-                switch (tmp)
+                switch (argString)
                 {
                     case "/r": testParams.RemoteRun = true; break;
                     case "/conslog": testParams.DebugToConsole = true; break;
@@ -465,7 +463,7 @@ Options:
                     case "/ats":
                         testParams.AlwaysTakeScreenShots = true;
                         testParams.UseInteractiveMenus = true;
-                        BxWinLib.BxWinUtil.Win_ShowWindow(mainWindowHandle, 6); //minimize the program
+                        BxWinLib.BxWinUtil.Win_ShowWindow(mainWindowHandle, SW_MINIMIZE); //minimize the program
                         break;
                     case "/im": testParams.UseInteractiveMenus = true; break;
                     case "/libfn1": testParams.LibraryFN1 = true; break;
@@ -473,43 +471,42 @@ Options:
 
                 // Backup options are matched anywhere in the lowered argument, so the path is kept
                 // in lower case. The option is accepted only when the parent folder exists.
-                if (tmp.Contains("/fullbackup:"))
+                if (argString.Contains("/fullbackup:"))
                 {
-                    string testPath = Path.GetFullPath(tmp.Replace("/fullbackup:", ""));
+                    string testPath = Path.GetFullPath(argString.Replace("/fullbackup:", ""));
                     string testDir = Path.GetDirectoryName(testPath);
                     if (Directory.Exists(testDir))
                     {
-                        testParams.BackupPath = tmp.Replace("/fullbackup:", "");
+                        testParams.BackupPath = argString.Replace("/fullbackup:", "");
                         testParams.FullBackup = true;
                     }
                     else
                         Console.WriteLine(testDir + " doesn't exist.");
                 }
-                else if (tmp.Contains("/autobackup:"))
+                else if (argString.Contains("/autobackup:"))
                 {
-                    string testPath = Path.GetFullPath(tmp.Replace("/autobackup:", ""));
+                    string testPath = Path.GetFullPath(argString.Replace("/autobackup:", ""));
                     string testDir = Path.GetDirectoryName(testPath);
                     if (Directory.Exists(testDir))
                     {
-                        testParams.BackupPath = tmp.Replace("/autobackup:", "");
+                        testParams.BackupPath = argString.Replace("/autobackup:", "");
                         testParams.AutoBackup = true;
                     }
                     else
                         Console.WriteLine(testDir + " doesn't exist.");
                 }
-                else if (tmp.StartsWith("/connectionstring:"))
+                else if (argString.StartsWith("/connectionstring:"))
                 {
                     // case sensitive version so path isn't converted to lowercase
-                    string str = args[i].Substring("/connectionstring:".Length);
-                    testParams.SQLConnectionString = str;
+                    testParams.SQLConnectionString = args[i].Substring("/connectionstring:".Length);
                 }
-                else if (tmp.StartsWith("/voice"))
+                else if (argString.StartsWith("/voice"))
                 {
                     testParams.VoiceInMovie = true;
-                    if (tmp.StartsWith("/voice:"))
-                        testParams.VoiceSelected = tmp.Substring("/voice".Length + 1);
+                    if (argString.StartsWith("/voice:"))
+                        testParams.VoiceSelected = argString.Substring("/voice".Length + 1);
                 }
-                else if (tmp.StartsWith("/disableuserconfirmations"))
+                else if (argString.StartsWith("/disableuserconfirmations"))
                 {
                     testParams.DisableUserConfirmations = true;
                 }
@@ -549,7 +546,6 @@ Options:
             if (!File.Exists(file)) return false;
 
             BXTestScript ts = BXTestScript.ReadXml(file);
-            string directory = Path.GetDirectoryName(Path.GetFullPath(file));
 
             System.Diagnostics.Debug.WriteLine(ts);
 
@@ -559,11 +555,10 @@ Options:
                 // Each script with screenshots on restarts the movie input file in the working
                 // directory, with the header line and a timestamp.
                 myFlashStreamWriter = new StreamWriter(FLASHINPUTFILENAME, false, Encoding.UTF8);
-                myFlashStreamWriter.WriteLine("*FLASHMOVIEINPUT*\t" + "v" + DateTime.Now.ToString("u"));
+                myFlashStreamWriter.WriteLine(FLASHINPUTHEADERTAG + "v" + DateTime.Now.ToString("u"));
             }
             this.myFile = file;
-            bool ok = RunScript(ts, file, specLogPath, caller);
-            return ok;
+            return RunScript(ts, file, specLogPath, caller);
         }
 
         public bool RunScript(BXTestScript ts, string file, string specLogPath, TXTestScriptExecutor caller)
@@ -760,10 +755,10 @@ Options:
             }
             else
             {
-                object evalueted = EvaluateDynamicExpression(cmd.Skip);
-                if (evalueted is bool)
+                object evaluated = EvaluateDynamicExpression(cmd.Skip);
+                if (evaluated is bool)
                 {
-                    return !(bool)evalueted;
+                    return !(bool)evaluated;
                 }
                 else
                 {
@@ -983,10 +978,10 @@ Options:
                                             val = ToValueString(evalue);
                                         }
 
-                                        var tmpValue = SubstituteVariable(cmdTyped.Value);
-                                        var evalueValue = EvaluateValueExpression(tmpValue);
+                                        var subValue = SubstituteVariable(cmdTyped.Value);
+                                        var evalValue = EvaluateValueExpression(subValue);
 
-                                        string neededValue = GetStringFromTypedValue(cmdTyped.ValueType, evalueValue, format);
+                                        string neededValue = GetStringFromTypedValue(cmdTyped.ValueType, evalValue, format);
                                         {
                                             // convert from Strings from SAP UI to our language
                                             var compareToValue = neededValue;
@@ -995,7 +990,7 @@ Options:
                                                 compareToValue = this.LanguageDictionary.LanguageTransform(compareToValue).Trim();
                                             }
 
-                                            FieldValidation(cmdTyped.Op, val, compareToValue, neededValue, evalueValue, tmpValue, cmdTyped.Value, cmdTyped.Condition, null, cmdTyped.ItemID);
+                                            FieldValidation(cmdTyped.Op, val, compareToValue, neededValue, evalValue, subValue, cmdTyped.Value, cmdTyped.Condition, null, cmdTyped.ItemID);
                                         }
                                     }
                                     else
@@ -1216,8 +1211,7 @@ Options:
             // counts as a script error with exit code 5.
             if (ok && !TesterGUI.StopRequested)
             {
-                bool option = myTestParams.AlwaysTakeScreenShots;
-                if (option)
+                if (myTestParams.AlwaysTakeScreenShots)
                 {
                     string swfFile = Path.GetFileName(myFile) + "." + App.Language + ".swf";
                     new TxFlashMovieGenerator.Program().SBOImageMovie(FLASHINPUTFILENAME, swfFile, myTestParams.VoiceInMovie, myTestParams.VoiceSelected);
@@ -1519,11 +1513,11 @@ Options:
                 // uninstall
                 if (state == InstallAddOnState.WaitingForUnInstall)
                 {
-                    Process unint = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Uninstall");
-                    if (unint != null)
+                    Process uninstall = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Uninstall");
+                    if (uninstall != null)
                     {
                         DebugLog("Found uninstall...");
-                        BxWinUtil.Win_SetForegroundWindow(unint.MainWindowHandle);
+                        BxWinUtil.Win_SetForegroundWindow(uninstall.MainWindowHandle);
                         SendKeys.SendWait("Y");
                         state = InstallAddOnState.WaitingForUnInstallToFinish;
                     }
@@ -1532,8 +1526,8 @@ Options:
                 if (state == InstallAddOnState.WaitingForUnInstallToFinish)
                 {
                     DebugLog("Waiting for uninstall to finish...");
-                    Process uninst = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Uninstall");
-                    if (uninst == null)
+                    Process uninstall = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Uninstall");
+                    if (uninstall == null)
                     {
                         return;
                     }
@@ -1545,8 +1539,8 @@ Options:
                     {
                         DebugLog("Waiting for install to finish...");
 
-                        Process seid = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Setup");
-                        if (seid == null)
+                        Process setup = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Setup");
+                        if (setup == null)
                         {
                             return;
                         }
@@ -1554,13 +1548,13 @@ Options:
 
                     if (state == InstallAddOnState.WaitingForInstall)
                     {
-                        Process seid = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Setup");
-                        if (seid != null)
+                        Process setup = BxWinUtil.FindProcessByNameOrWindowTitlePartMatch(null, "Setup");
+                        if (setup != null)
                         {
                             DebugLog("Found setup...");
-                            BxWinUtil.Win_SetForegroundWindow(seid.MainWindowHandle);
+                            BxWinUtil.Win_SetForegroundWindow(setup.MainWindowHandle);
                             System.Threading.Thread.Sleep(500);
-                            BxWinUtil.Win_SetForegroundWindow(seid.MainWindowHandle);
+                            BxWinUtil.Win_SetForegroundWindow(setup.MainWindowHandle);
                             System.Threading.Thread.Sleep(200);
                             SendKeys.SendWait("{ENTER}");
                             state = InstallAddOnState.WaitingForInstallToFinish;
@@ -1595,8 +1589,8 @@ Options:
                     // thrown.
                     try
                     {
-                        using (TXTestScriptExecutor caller = new TXTestScriptExecutor(App, myTestParams, "") { DisposeTestApplication = false })
-                            if (!caller.RunTestFileList(this, myTestParams, logPath, xmlList))
+                        using (TXTestScriptExecutor callee = new TXTestScriptExecutor(App, myTestParams, "") { DisposeTestApplication = false })
+                            if (!callee.RunTestFileList(this, myTestParams, logPath, xmlList))
                                 throw new ScriptErrorException("Called script failed: " + cmd.Path);
                     }
                     finally
@@ -1766,7 +1760,7 @@ Options:
                                     cmd.MenuTitle = LanguageDictionary.LanguageTransform(cmd.MenuTitle);
                                     App.ActivateMenuItemByName(cmd.MenuTitle);
                                 }
-                                else if (cmd.MenuID.Contains(("*")))
+                                else if (cmd.MenuID.Contains("*"))
                                 {
                                     //Remove wildcard and replace with active form type
                                     //Then find a match to the menu id
@@ -2134,7 +2128,7 @@ Options:
                         // horizontally.
                         int iCoordX = desktop.Left + tcc.Item.Left + tcc.Form.Left + COORDCORRECTIONX - 15;
                         int iCoordY = desktop.Top + tcc.Item.Top + tcc.Form.Top + COORDCORRECTIONY;
-                        bool x = SetCursorPos(iCoordX, iCoordY);
+                        SetCursorPos(iCoordX, iCoordY);
                         mouse_event((uint)(MouseEventFlags.LEFTDOWN), 0, 0, 0, 0);
                         mouse_event((uint)(MouseEventFlags.LEFTUP), 0, 0, 0, 0);
                     }
@@ -2190,8 +2184,8 @@ Options:
                         try
                         {
                             Item messageitem = tcc.FormItems.Item("BXPEDTTE");
-                            EditText messageetedit = messageitem.Specific as EditText;
-                            string msg = messageetedit.Value;
+                            EditText messageEdit = messageitem.Specific as EditText;
+                            string msg = messageEdit.Value;
                             if (!string.IsNullOrEmpty(msg))
                                 throw new CheckpointFailureException(msg);
                         }
@@ -2328,9 +2322,7 @@ Options:
             else
             {
                 // if the matrix click modifier is set we take an action to set specific value
-                int modifier = 0;
-
-                modifier = getClickModifier(cmd);
+                int modifier = getClickModifier(cmd);
 
                 tcc.MatrixCell.Click(ct, modifier);
             }
@@ -2412,17 +2404,17 @@ Options:
                     this.DebugLog("Executing query: " + query);
                     oRecordSet.DoQuery(query);
 
-                    int addInfo;
+                    int foundCount;
 
-                    // Only the first row matters: addInfo is 1 if the query returned any row, else
+                    // Only the first row matters: foundCount is 1 if the query returned any row, else
                     // 0.
                     if (oRecordSet.EoF)
-                        addInfo = 0;
+                        foundCount = 0;
                     else
-                        addInfo = 1;
+                        foundCount = 1;
 
                     // substitute variables given from query result
-                    if (addInfo == 1 && !IsEmpty(cmd.Expression))
+                    if (foundCount == 1 && !IsEmpty(cmd.Expression))
                     {
                         for (int i = 0; i < oRecordSet.Fields.Count; i++)
                         {
@@ -2444,12 +2436,12 @@ Options:
                     GC.WaitForPendingFinalizers();
                     GC.Collect();
 
-                    if (addInfo == 1 && !IsEmpty(cmd.Expression))
+                    if (foundCount == 1 && !IsEmpty(cmd.Expression))
                     {
                         object evalue = EvaluateDynamicExpression(cmd.Expression);
                         if (evalue is bool)
                         {
-                            addInfo = (bool)evalue ? 1 : 0;
+                            foundCount = (bool)evalue ? 1 : 0;
                         }
                         else
                         {
@@ -2459,9 +2451,9 @@ Options:
 
                     // ErrorIfFound=true fails on any row, and false fails on an empty result.
                     // Without the attribute, the query never fails the command.
-                    if (cmd.ErrorIfFoundSpecified && cmd.ErrorIfFound && addInfo > 0)
+                    if (cmd.ErrorIfFoundSpecified && cmd.ErrorIfFound && foundCount > 0)
                         throw new CheckpointFailureException(string.Format("The result table has at least one row."));
-                    if (cmd.ErrorIfFoundSpecified && !cmd.ErrorIfFound && addInfo == 0)
+                    if (cmd.ErrorIfFoundSpecified && !cmd.ErrorIfFound && foundCount == 0)
                         throw new CheckpointFailureException(string.Format("The result table has no row."));
 
                     CommandExecutionCompleted(cmd);
@@ -2585,7 +2577,7 @@ Options:
 
                             if (!IsEmpty(query))
                             {
-                                bool exception = false;
+                                bool noRowFound = false;
 
                                 SAPbobsCOM.Recordset oRecordSet = (SAPbobsCOM.Recordset)App.GetSBOBSCompany().GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
 
@@ -2622,7 +2614,7 @@ Options:
                                         (!cmd.IgnoreNotFoundSpecified ||
                                          cmd.IgnoreNotFoundSpecified && !cmd.IgnoreNotFound))
                                     {
-                                        exception = true;
+                                        noRowFound = true;
                                     }
                                     else
                                     {
@@ -2669,7 +2661,7 @@ Options:
                                 GC.WaitForPendingFinalizers();
                                 GC.Collect();
 
-                                if (exception)
+                                if (noRowFound)
                                 {
                                     throw new CheckpointFailureException(string.Format("Query found no row."));
                                 }
@@ -3393,10 +3385,10 @@ Options:
                             field = ToValueString(evalue);
                         }
 
-                        var tmpValue = SubstituteVariable(cmd.Value); //$ is the alert sign for either a expression or a variable in a dedicated command attribute
-                        var evalueValue = EvaluateValueExpression(tmpValue);
+                        var subValue = SubstituteVariable(cmd.Value); //$ is the alert sign for either a expression or a variable in a dedicated command attribute
+                        var evalValue = EvaluateValueExpression(subValue);
 
-                        string value = GetStringFromTypedValue(cmd.ValueType, evalueValue, format);
+                        string value = GetStringFromTypedValue(cmd.ValueType, evalValue, format);
                         {
                             // convert from Strings from SAP UI to our language
                             var compareToValue = value;
@@ -3405,7 +3397,7 @@ Options:
                                 compareToValue = LanguageDictionary.LanguageTransform(compareToValue).Trim();
                             }
 
-                            FieldValidation(cmd.Op, field, compareToValue, value, evalueValue, tmpValue, cmd.Value, cmd.Condition, tcc, null);
+                            FieldValidation(cmd.Op, field, compareToValue, value, evalValue, subValue, cmd.Value, cmd.Condition, tcc, null);
                         }
                     }
 
@@ -3475,10 +3467,10 @@ Options:
                             field = ToValueString(evalue);
                         }
 
-                        var tmpValue = SubstituteVariable(cmd.Value);
-                        var evalueValue = EvaluateValueExpression(tmpValue);
+                        var subValue = SubstituteVariable(cmd.Value);
+                        var evalValue = EvaluateValueExpression(subValue);
 
-                        string value = GetStringFromTypedValue(cmd.ValueType, evalueValue, format);
+                        string value = GetStringFromTypedValue(cmd.ValueType, evalValue, format);
                         {
                             // convert from Strings from SAP UI to our language
                             var compareToValue = value;
@@ -3492,8 +3484,8 @@ Options:
                                 field,
                                 compareToValue,
                                 value,
-                                evalueValue,
-                                tmpValue,
+                                evalValue,
+                                subValue,
                                 cmd.Value,
                                 cmd.Condition,
                                 null,
@@ -3564,7 +3556,7 @@ Options:
                 extraDays = -extraDays;
             }
 
-            DateTime retVal = DateTime.Now.AddDays(extraDays); ;
+            DateTime retVal = DateTime.Now.AddDays(extraDays);
             // A weekend result moves back to the Friday before it. Saturday moves back 1 day and
             // Sunday moves back 2, so "{NOWEEKEND+1}" run on a Friday gives that same Friday.
             if (noWeekend)
@@ -3587,8 +3579,8 @@ Options:
 
             if (tcc.Item.Type == BoFormItemTypes.it_MATRIX)
             {
-                Matrix Matrix = (Matrix)tcc.ItemSpecific;
-                if (Matrix.RowCount >= tcc.Row)
+                Matrix matrix = (Matrix)tcc.ItemSpecific;
+                if (matrix.RowCount >= tcc.Row)
                 {
                     // Matrix and grid rows move the point down by 16 pixels per row plus an offset
                     // of 8. Row 3 therefore adds 56 pixels. The rows are counted as given, without
@@ -3599,8 +3591,8 @@ Options:
 
             if (tcc.Item.Type == BoFormItemTypes.it_GRID)
             {
-                Grid Grid = (Grid)tcc.ItemSpecific;
-                if (Grid.Rows.Count >= tcc.Row)
+                Grid grid = (Grid)tcc.ItemSpecific;
+                if (grid.Rows.Count >= tcc.Row)
                 {
                     coord.Y = tcc.Item.Top + tcc.Form.Top + COORDCORRECTIONY + tcc.Row * MATRIXROWHEIGHT + MATRIXROWOFS;
                 }
@@ -3738,14 +3730,14 @@ Options:
             else
             {
                 int rowCount = tcc.GridDataTable.Rows.Count;
-                DataCells WCells = tcc.GridWhereColumn != null ? tcc.GridWhereDataColumn.Cells : null;
-                DataCells Cells = tcc.GridDataColumn.Cells;
+                DataCells whereCells = tcc.GridWhereColumn != null ? tcc.GridWhereDataColumn.Cells : null;
+                DataCells cells = tcc.GridDataColumn.Cells;
                 for (int gridRow = 0; gridRow < rowCount; gridRow++)
                 {
                     bool ok = true;
                     if (!IsEmpty(cmd.CondValue) && tcc.GridWhereColumn != null)
                     {
-                        string value = ToValueString(WCells.Item(gridRow).Value);
+                        string value = ToValueString(whereCells.Item(gridRow).Value);
                         if (value == cmd.CondValue)
                         {
                             // With a where column and CondValue, only grid rows whose where-cell
@@ -3762,7 +3754,7 @@ Options:
                     {
                         try
                         {
-                            SetValue(Cells.Item(gridRow), default(BoFormItemTypes), cmd.Value);
+                            SetValue(cells.Item(gridRow), default(BoFormItemTypes), cmd.Value);
 
                             if (tcc.GridColumn is EditTextColumn)
                                 tcc.GridColumn.Click(gridRow);
@@ -3793,7 +3785,7 @@ Options:
                     {
                         // Each row is fetched through GetCellSpecific with the column id, and rows
                         // are numbered from 1.
-                        SetValue(tcc.Matrix.GetCellSpecific((object)tcc.Column, i), type, cmd.Value);
+                        SetValue(tcc.Matrix.GetCellSpecific(tcc.Column, i), type, cmd.Value);
                     }
                     catch (Exception e)
                     {
@@ -4183,7 +4175,6 @@ Options:
 
                 // directory exists. now does it exist and does it contain XML files?
                 // collect files from this directory that are XMLSCRIPT files
-                xmlList = new String[Directory.GetFiles(inPath, "*.xml").Length];
                 xmlList = Directory.GetFiles(inPath, "*.xml");
                 // Scripts in a directory run in ordinal name order, so numeric prefixes control
                 // the sequence.
