@@ -1451,24 +1451,24 @@ namespace TXTesterLibraryWinForm
 
                 //Normal control
                 SearchCriteria searchById = SearchCriteria.ByAutomationId(cmd.ItemID);
-                IUIItem Item = TxApp.Window.Get(searchById);
+                IUIItem item = TxApp.Window.Get(searchById);
 
                 if (!cmd.RowSpecified)
                 {
-                    Item.Click();
+                    item.Click();
                 }
                 else
                 {
                     //Grid cell
                     searchById = SearchCriteria.ByAutomationId(BXDATAREPEATER_TESTBUTTON_SELECTFIRST);
-                    Item = TxApp.Window.Get(searchById);
-                    Item.Click();
+                    item = TxApp.Window.Get(searchById);
+                    item.Click();
                     searchById = SearchCriteria.ByAutomationId(BXDATAREPEATER_TESTBUTTON_MOVEDOWN);
                     var row = cmd.Row == 0 ? CurrentRows[ctx.QualifiedItemID] : cmd.Row;
                     for (var i = 1; i < row; i++)
                     {
-                        Item = TxApp.Window.Get(searchById);
-                        Item.Click();
+                        item = TxApp.Window.Get(searchById);
+                        item.Click();
                     }
                 }
                 CommandExecutionCompleted(cmd);
