@@ -1043,10 +1043,10 @@ Options:
 
         protected bool ChooseCommandType(BXTestScript ts, bool ok, IBXTestScriptCommand cmd)
         {
-            Type tp = cmd.GetType();
-            int x;
-            if (!theCommandCounters.TryGetValue(tp, out x)) x = 0;
-            theCommandCounters[tp] = ++x;
+            Type commandType = cmd.GetType();
+            int count;
+            if (!theCommandCounters.TryGetValue(commandType, out count)) count = 0;
+            theCommandCounters[commandType] = ++count;
 
             // Mobile execution is tried first. It returns null when no mobile context is set or the
             // command is not a mobile one, which falls back to the desktop handlers. A mobile
